@@ -1,0 +1,47 @@
+using System;
+using System.Linq;
+using System.Text;
+using DataStore.Constants;
+using DataStore.Exceptions;
+using Microsoft.EntityFrameworkCore;
+
+namespace DataStore.Utils;
+
+public static class DatabaseUtils
+{
+    public static void WipeAllTables()
+    {
+        var result = new StringBuilder();
+
+        foreach (var table in DatabaseUtils.GetAllTables())
+            result.AppendLine($"DELETE FROM {table};");
+
+        using var db = new XSightDbContext();
+        db.Database.ExecuteSqlRaw(result.ToString());
+    }
+
+    /// <summary>
+    /// Table names come from DbSet properties ending in "Raws". This holds only while tables keep
+    /// their DbSet property names.
+    /// </summary>
+    public static String[] GetAllTables() =>
+        typeof(XSightDbContext).GetProperties().Select(t=>t.Name).Where(t=>t.EndsWith("Raws")).Select(t=>t).OrderBy(t => t).ToArray();
+
+    public static void MigrateXSightDatabase()
+    {
+        try
+        {
+            // SQLite does not create missing parent directories for its file.
+            if (!System.IO.Directory.Exists(Constant.PATH_BASE_DIRECTORY))
+                System.IO.Directory.CreateDirectory(Constant.PATH_BASE_DIRECTORY);
+
+            using var db = new XSightDbContext();
+            db.Database.Migrate();
+        }
+        catch (Exception e)
+        {
+            throw new XSightAgentDatabaseMigrateException(e.Message);
+        }
+    }
+
+}

@@ -1,0 +1,130 @@
+using System;
+using System.IO.Pipes;
+using System.Threading.Tasks;
+using System.Threading;
+using System.Diagnostics.CodeAnalysis;
+using System.Runtime.Versioning;
+using System.Text;
+
+namespace IPC.NamedPipes
+{
+    internal class PipeIOHandler
+    {
+        readonly IPipeListener pipeListener;
+        readonly PipeStream stream;
+
+        readonly CancellationToken token;
+        /// <summary>
+        /// Only MAX_READ_SIZE bytes of this buffer are ever filled per read.
+        /// </summary>
+        const int BUFFER_SIZE = 8125;
+        const int MAX_READ_SIZE = 255;
+        
+       
+        public PipeIOHandler(PipeStream stream, IPipeListener pipeListener, CancellationToken token)
+        {
+            this.stream = stream;
+            this.pipeListener = pipeListener;
+            this.token = token;
+        }
+
+        /// <summary>
+        /// Pieces are gathered until the pipe reports the message complete, so a message longer
+        /// than 255 bytes arrives as a single event. Returns when cancellation is requested, when a
+        /// read returns 0, or once the stream disconnects.
+        /// </summary>
+        public async Task StartReceiver()
+        {
+            byte[] buffer = new byte[PipeIOHandler.BUFFER_SIZE];
+            StringBuilder message = new StringBuilder();
+
+  
+            while (!token.IsCancellationRequested)
+            {
+                int bytesRead = 0;
+                bytesRead = await ReadAsync(buffer);
+                // A zero-byte read means the other end closed, or that the read was cancelled or
+                // invalid, as mapped in ReadAsync.
+                if (bytesRead <= 0)
+                {
+                    pipeListener.NotifyDisconnection();
+                    break;
+                }
+                // Each chunk is decoded separately, so a multi-byte UTF-8 character split across a
+                // 255-byte boundary does not decode correctly.
+                message.Append(Encoding.UTF8.GetString(buffer, 0, bytesRead));
+
+                if (stream.IsMessageComplete)
+                {
+                    pipeListener.OnMessageReceived(new MessageReceivedEventArgs(message.ToString()));
+                    message.Clear();
+                }
+
+                if (!stream.IsConnected)
+                {
+                    break;
+                }
+            }
+
+            // OnClose is raised only for a disconnect that Stop did not cause.
+            if (!stream.IsConnected && !token.IsCancellationRequested)
+            {
+                pipeListener.OnClose();
+            }
+
+        }
+
+        
+        /// <summary>
+        /// Cancellation and InvalidOperationException are reported as 0 bytes, the same as end of
+        /// stream.
+        /// </summary>
+        private async Task<int> ReadAsync(byte[] buffer)
+        {
+           int bytesRead;
+
+            try
+            {
+                bytesRead = await stream.ReadAsync(buffer.AsMemory(0, PipeIOHandler.MAX_READ_SIZE), token);
+                
+            }
+            catch (OperationCanceledException)
+            {
+                bytesRead = 0;
+            }
+            catch (InvalidOperationException)
+            {
+                bytesRead = 0;
+            }
+
+            return bytesRead;
+        }
+
+        /// <summary>
+        /// When the pipe is not connected, the message is dropped without notice. The write is not
+        /// awaited, so Send returns before the bytes are written.
+        /// </summary>
+        public void Send(string msg)
+        {
+            byte[] bytes = Encoding.UTF8.GetBytes(msg);
+            if (stream.IsConnected)
+            {
+                WriteAsync(bytes, 0, bytes.Length);
+            }
+        }
+
+        private async Task WriteAsync(byte[] msg, int offset, int count)
+        {
+
+            try
+            {
+                await stream.WriteAsync(msg.AsMemory(offset, count), token);
+            }
+            catch (OperationCanceledException)
+            {
+            }
+        }
+       
+    }
+
+}

@@ -1,0 +1,25 @@
+using DataStore;
+using XSightService.Cookers.Models;
+using XSightService.Utils;
+using static DataStore.CollectorRaws;
+
+namespace XSightService.Cookers.Storage {
+    public class FreeStorageSubCooker : ISubCooker<long> {
+        public const string NAME = "free_storage";
+        private readonly TimePeriod timePeriod;
+
+        public FreeStorageSubCooker(TimePeriod timePeriod) {
+            this.timePeriod = timePeriod;
+        }
+
+        /// <summary>
+        /// Uses the latest reading before the period ends, which may fall before the period starts.
+        /// Returns 0 when there is no reading.
+        /// </summary>
+        public long GetAggregate() {
+            using var db = new XSightDbContext();
+            var storaqeUsageRaw = db.StorageUsageRaws.GetRawBefore(timePeriod.endTime);
+            return storaqeUsageRaw?.internalFree ?? 0;
+        }
+    }
+}

@@ -1,0 +1,44 @@
+using DataStore.CollectorRaws;
+using System;
+using XSightService.Configuration;
+using XSightService.Configuration.Managers;
+using XSightService.Managers;
+using XSightService.Messengers.models;
+using XSightService.Utils.DeviceDropUtils;
+
+namespace XSightService.LiveView.Monitors.EventMonitors
+{
+    public class DeviceDropMonitor : IEventMonitor
+    {
+        private int count;
+
+        private static int deviceDropThershold { get => ConfigManagerFactory.GetInstance<LvConfigManager>("lvCfg").config.deviceDrop; }
+
+        public void Start()
+        {
+            DeviceDropReportReceiver.instance.StartReceiver(new EventHandler<DeviceDropRaw>(OnDeviceDrop));
+            // The count restarts from zero each time the monitor starts.
+            count = 0;
+        }
+
+        private void OnDeviceDrop(object sender, DeviceDropRaw deviceDropRaw)
+        {
+            // The alert fires on the drop after the count reaches the threshold: with a threshold
+            // of 3, the fourth drop posts and resets.
+            if(count == deviceDropThershold)
+            {
+                EventBus.Post(new LvEventMessage("Device Drop"));
+                count = 0;
+            }
+            else
+            {
+                count++;
+            }
+        }
+        
+        public void Stop()
+        {
+            DeviceDropReportReceiver.instance.StopReceiver(new EventHandler<DeviceDropRaw>(OnDeviceDrop));
+        }
+    }
+}
