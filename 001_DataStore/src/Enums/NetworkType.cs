@@ -7,6 +7,8 @@ namespace DataStore.Enums
     {
         MOBILE,
         WIFI,
-        ETHERNET
+        ETHERNET,
+        Cellular,
+        Wireless
     }
 }

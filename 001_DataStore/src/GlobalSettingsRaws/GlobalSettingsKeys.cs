@@ -34,5 +34,8 @@ namespace DataStore.GlobalSettingsRaws
         public const string LAST_CARRIER = "lastCarrier";
         public const string LAST_MC_SERVER_ADDRESS = "lastMcServer";
         public const string CONNECTED_XAS_SERVER = "connectXasServer";
+
+        public const string AGENT_STATUS = "agentStatus";
+        public const string BATTERY_ID = "batteryId";
     }
 }

@@ -14,7 +14,8 @@ namespace DataStore.Migrations
     {
         protected override void BuildModel(ModelBuilder modelBuilder)
         {
-            modelBuilder.HasAnnotation("ProductVersion", "7.0.1");
+#pragma warning disable 612, 618
+            modelBuilder.HasAnnotation("ProductVersion", "10.0.15");
 
             modelBuilder.Entity("DataStore.CollectorRaws.AppDataUsageRaw", b =>
                 {

@@ -11,7 +11,7 @@ public static class MiscUtils
     public static int GetHashCode(string value) =>
         value.Aggregate(0, (acc, x) => acc * 31 + x);
     
-    public static string ToTitleCase(string value) =>
+    public static string ToTitleCase(this string value) =>
         value.Length < 2 ? value : $"{char.ToUpper(value[0])}{value[1..].ToLower()}";
 
     

@@ -10,7 +10,6 @@ namespace IPC.NamedPipes
     /// <summary>
     /// Writes and Reads strings over the handle of a named pipe
     /// </summary>
-    [SupportedOSPlatform("windows")]
     public sealed class PipeClient : IMessengerIpc, IPipeListener
     {
         private readonly CancellationTokenSource tokenSource = new CancellationTokenSource();
@@ -51,7 +50,8 @@ namespace IPC.NamedPipes
             MessengerConnected?.Invoke(this, true);
             // Message mode lets the handler tell where each sent string ends. This can only be set
             // after the connection is made.
-            clientStream.ReadMode = PipeTransmissionMode.Message;
+            if (OperatingSystem.IsWindows())
+                clientStream.ReadMode = PipeTransmissionMode.Message;
 
             // Not awaited. The receive loop keeps running in the background after this method
             // returns.

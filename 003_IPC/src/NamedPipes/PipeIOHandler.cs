@@ -54,7 +54,16 @@ namespace IPC.NamedPipes
                 // 255-byte boundary does not decode correctly.
                 message.Append(Encoding.UTF8.GetString(buffer, 0, bytesRead));
 
-                if (stream.IsMessageComplete)
+                // Off Windows the pipe is in byte mode and each message ends with '\n'.
+                int end;
+                while (!OperatingSystem.IsWindows() && (end = message.ToString().IndexOf('\n')) >= 0)
+                {
+                    if (end > 0)
+                        pipeListener.OnMessageReceived(new MessageReceivedEventArgs(message.ToString(0, end)));
+                    message.Remove(0, end + 1);
+                }
+
+                if (OperatingSystem.IsWindows() && stream.IsMessageComplete)
                 {
                     pipeListener.OnMessageReceived(new MessageReceivedEventArgs(message.ToString()));
                     message.Clear();
@@ -106,7 +115,7 @@ namespace IPC.NamedPipes
         /// </summary>
         public void Send(string msg)
         {
-            byte[] bytes = Encoding.UTF8.GetBytes(msg);
+            byte[] bytes = Encoding.UTF8.GetBytes(OperatingSystem.IsWindows() ? msg : msg + "\n");
             if (stream.IsConnected)
             {
                 WriteAsync(bytes, 0, bytes.Length);

@@ -13,7 +13,6 @@ namespace IPC.NamedPipes
     /// <summary>
     /// Adapter class for the <see cref="System.IO.Pipes.NamedPipeServerStream"/> 
     /// </summary>
-    [SupportedOSPlatform("windows")]
     public sealed class PipeServer :  IMessengerIpc, IPipeListener
     {
         bool disposed;
@@ -39,6 +38,15 @@ namespace IPC.NamedPipes
         /// </summary>
         private void Init()
         {
+            if (!OperatingSystem.IsWindows())
+            {
+                // Off Windows a pipe has no ACL and no message mode: it is byte mode and each
+                // message ends with '\n'.
+                cancellationTokenSource = new CancellationTokenSource();
+                serverStream = new NamedPipeServerStream(pipeName, PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
+                ioHandler = new PipeIOHandler(serverStream, this, cancellationTokenSource.Token);
+                return;
+            }
             PipeSecurity pipeSecurity = new PipeSecurity();
 
             cancellationTokenSource = new CancellationTokenSource();
