@@ -1,5 +1,6 @@
 using DataStore.Constants;
 using DataStore.Utils;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Serilog;
 using XSightService.Controllers;

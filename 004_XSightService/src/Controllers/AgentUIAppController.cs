@@ -4,7 +4,6 @@ using IPC;
 using IPC.NamedPipes;
 using Newtonsoft.Json;
 using Windows.Networking.Connectivity;
-using XSightService.Controllers.Interfaces;
 using XSightService.Interfaces;
 using XSightService.Managers;
 using Thread = System.Threading.Thread;

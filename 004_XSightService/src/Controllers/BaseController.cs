@@ -10,9 +10,7 @@ using XSightService.Configuration;
 using XSightService.Configuration.Managers;
 using XSightService.Configuration.Models;
 using XSightService.Configuration.Utils;
-using XSightService.Controllers.Interfaces;
 using XSightService.Cookers;
-using XSightService.Database.Managers;
 using XSightService.Exceptions;
 using XSightService.Interfaces;
 using XSightService.LiveView;
@@ -22,14 +20,11 @@ using XSightService.LiveView.Monitors;
 using XSightService.Managers;
 using XSightService.Messengers;
 using XSightService.Messengers.Messages;
-using XSightService.Messengers.XtSocket;
 using XSightService.Model;
 using XSightService.Receivers;
 using XSightService.Scheduler;
-using XSightService.Security;
 using XSightService.Utils;
 using XSightService.WatchList;
-using XSightService.WatchList.EvalTypes;
 
 namespace XSightService.Controllers;
 
@@ -310,7 +305,7 @@ public abstract class BaseController : IReceiver
     public void OnCollectionReceive(CollectionMsg msg)
     {
         CheckWatchlist(msg.endTime);
-        DeviceDropUtils.DeviceDropReportReceiver.instance.ReInit();
+        Utils.DeviceDropUtils.DeviceDropReportReceiver.instance.ReInit();
     }
 
     public void OnXSightConfigReceive(ConfigSyncMsg msg)

@@ -4,7 +4,6 @@ using System.Linq;
 using DataStore.Utils;
 using IPC;
 using XSightService.Collectors;
-using XSightService.Controllers.Interfaces;
 using XSightService.Managers;
 using XSightService.Model;
 using XSightService.Scheduler;

@@ -1,4 +1,3 @@
-using DataStore.Models;
 using DataStore.Utils;
 using Newtonsoft.Json;
 using XSightService.Configuration.Models;

@@ -79,7 +79,7 @@ namespace XSightService.Controllers
             else
             {
                 // Repeats every hour, starting from this call.
-                TimeScheduler.instance.ScheduleRepeatingTimer(new TimerTask(CheckIn), Util.GetMillisFromHour(1));
+                TimeScheduler.instance.ScheduleRepeatingTimer(new TimerTask(base.CheckIn), Util.GetMillisFromHour(1));
             }
         }
 

@@ -5,8 +5,8 @@ using XSightService.Cookers.Models;
 using XSightService.Cookers.Network;
 using XSightService.Messengers.Messages;
 using XSightService.Utils;
-using static DataStore.CookerRaws;
-using static DataStore.CollectorRaws;
+using DataStore.CookerRaws;
+using DataStore.CollectorRaws;
 using static DataStore.Utils.Log;
 using static XSightService.Cookers.Models.ConnectionType;
 

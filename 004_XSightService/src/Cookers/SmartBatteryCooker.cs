@@ -2,7 +2,7 @@ using DataStore;
 using Newtonsoft.Json;
 using XSightService.Messengers.Messages;
 using XSightService.Model;
-using static DataStore.CollectorRaws;
+using DataStore.CollectorRaws;
 using static DataStore.Utils.Log;
 using static XSightService.Utils.Util;
 

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Log = DataStore.Utils.Log;
-using XSightService.Based;
 using XSightService.Cookers.Location;
 using XSightService.Controllers;
 using XSightService.LiveView.Enums;
@@ -13,7 +12,6 @@ using XSightService.LiveView.Interfaces;
 using XSightService.LiveView.Messages;
 using XSightService.LiveView.Models;
 using XSightService.LiveView.Monitors;
-using XSightService.LiveView.TopicHandler;
 using XSightService.LiveView.Utils;
 using XSightService.Utils;
  
@@ -419,13 +417,13 @@ namespace XSightService.LiveView
             if (prevValue.Value == null) return true;
             // A string reading compares against the text of the previous value.
             if (currentValue is string) return prevValue.Value.ToString() != currentValue;
-            return LvSession.IsSignificantChange(prevValue.Value, currentValue, topic.SignificantChange);
+            return LvSession.IsSignificantChange(Convert.ToInt64(prevValue.Value), currentValue, topic.SignificantChange);
         }
 
         private bool IsLocationSignificantChanged(Result prevValue, string currentValue, TopicIn topic)
         {
             if (prevValue.Value == null) return true;
-            return LocationUtils.Compare(prevValue.Value, currentValue, topic.SignificantChange);
+            return LocationUtils.Compare(prevValue.Value.ToString(), currentValue, topic.SignificantChange);
         }
 
         private static bool IsSignificantChange(long valueA, long valueB, int tolerance)

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using DataStore.Utils;
-using Soti.Comm.Protocol;
+using Dratavo.Comm.Protocol;
 using XSightService.Messengers.Messages;
 using XSightService.Utils;
 

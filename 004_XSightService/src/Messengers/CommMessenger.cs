@@ -1,7 +1,7 @@
 using System;
 using DataStore.Utils;
 using Newtonsoft.Json;
-using Soti.Comm.Protocol;
+using Dratavo.Comm.Protocol;
 using XSightService.Configuration;
 using XSightService.Messengers.Interfaces;
 using XSightService.Messengers.Messages;

@@ -1,5 +1,5 @@
 using DataStore.Utils;
-using Soti.Comm.Protocol;
+using Dratavo.Comm.Protocol;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -87,7 +87,7 @@ namespace XSightService.Model
             signalStrengthRaw.cellularIsRoaming = isRoaming ? 1 : 0;
 
             // Stored as the integer value of the network type returned by NetworkUtils.
-            signalStrengthRaw.cellularNetworkSpeed = (int)NetworkUtils.GetWwanNetworkType(wWanConnectionProfile);
+            signalStrengthRaw.cellularNetworkSpeed = ((int)NetworkUtils.GetWwanNetworkType(wWanConnectionProfile)).ToString();
             hasData = true;
 
             if (writeLogs)

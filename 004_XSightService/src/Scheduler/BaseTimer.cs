@@ -6,7 +6,7 @@ namespace XSightService.Scheduler
     /// <summary>
     /// base class for different timer implementations
     /// </summary>
-    public abstract class BaseTimer
+    public abstract partial class BaseTimer : IDisposable
     {
         private static string TAG = "Timer";
         private readonly TimerTask task;
@@ -14,6 +14,12 @@ namespace XSightService.Scheduler
         public BaseTimer(TimerTask task)
         {
             this.task = task;
+            // Errors the task reports through onError are logged under TAG.
+            task.onError += OnError;
+        }
+
+        private void OnError(Exception e) {
+            Log.E(TAG, e.ToString());
         }
 
         /// <summary>

@@ -1,7 +1,5 @@
 using DataStore;
-using DataStore.CookedData;
 using XSightService.Model;
-using XSightService.Utils.Queries;
 using Log = DataStore.Utils.Log;
 
 namespace XSightService.WatchList;

@@ -56,18 +56,18 @@ internal static class BrowserAppUtils
     private static InstalledAppRaw GetInstalledAppRaw(string executablePath, RegistryKey? browserKey)
     {
         return new InstalledAppRaw(
-            productId: (string)browserKey?.GetValue(null),
-            appId: executablePath.ToLower(),
-            displayName: (string)browserKey?.GetValue(null),
-            installStatus: 0,
-            version: FileVersionInfo.GetVersionInfo(executablePath).FileVersion ?? "0",
-            installType: 0,
-            isApplication: 1,
-            keyName: (string)browserKey?.GetValue(null),
-            estimatedSize: 0,
-            launchCount: 0,
-            startupCount: 0,
-            upTime: 0
+            (string)browserKey?.GetValue(null),
+            executablePath.ToLower(),
+            (string)browserKey?.GetValue(null),
+            0,
+            FileVersionInfo.GetVersionInfo(executablePath).FileVersion ?? "0",
+            0,
+            1,
+            (string)browserKey?.GetValue(null),
+            0,
+            0,
+            0,
+            0
         );
 
     }

@@ -112,18 +112,18 @@ internal static class ClassicAppUtils
         long estimatedSize)
     {
         return new InstalledAppRaw(
-            productId: productId,
-            appId: executableId.ToLower(),
-            displayName: appDisplayName,
-            installStatus: 0,
-            version: displayVersion,
-            installType: 0,
-            isApplication: 0,
-            keyName: appDisplayName,
-            estimatedSize: estimatedSize,
-            launchCount: 0,
-            startupCount: 0,
-            upTime: 0
+            productId,
+            executableId.ToLower(),
+            appDisplayName,
+            0,
+            displayVersion,
+            0,
+            0,
+            appDisplayName,
+            estimatedSize,
+            0,
+            0,
+            0
         );
     }
 }

@@ -38,18 +38,18 @@ internal static class StoreAppUtils {
 
     static InstalledAppRaw GetInstalledAppRaw(Package package) =>
         new(
-            id: package.Id.FamilyName.ToLower(),
-            idFamily: package.Id.FamilyName.ToLower(),
-            name: GetDisplayName(package) ?? package.Id.Name,
-            platformId: 1,
-            version: GetVersionString(package.Id.Version),
-            state: package.SignatureKind == PackageSignatureKind.System ? 1 : 0,
-            system: 0,
-            description: GetDescription(package) ?? package.Id.FullName,
-            lastInstalledDateMilliseconds: 0,
-            lastUpdateDateMilliseconds: 0,
-            totalInstalledCount: 0,
-            dataSize: 0
+            package.Id.FamilyName.ToLower(),
+            package.Id.FamilyName.ToLower(),
+            GetDisplayName(package) ?? package.Id.Name,
+            1,
+            GetVersionString(package.Id.Version),
+            package.SignatureKind == PackageSignatureKind.System ? 1 : 0,
+            0,
+            GetDescription(package) ?? package.Id.FullName,
+            0,
+            0,
+            0,
+            0
         );
 
     static string? GetDisplayName(Package package) {

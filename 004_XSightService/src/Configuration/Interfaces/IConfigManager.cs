@@ -7,7 +7,7 @@ namespace XSightService.Configuration.Interfaces;
 /// Uninstall also takes the ConfigRaw alongside the same context and diff.
 /// </summary>
 public interface IConfigManager {
-    void Install(XSightDbContext db, XSightService.Configuration.Models.ConfigDiff configDiff);
-    void Uninstall(XSightDbContext db, XSightService.Configuration.Models.ConfigDiff configDiff, DataStore.GlobalSettingsRaws.ConfigRaw raw);
+    void Install(XSightDbContext db, global::XSightService.Configuration.Models.ConfigDiff configDiff);
+    void Uninstall(XSightDbContext db, global::XSightService.Configuration.Models.ConfigDiff configDiff, DataStore.GlobalSettingsRaws.ConfigRaw raw);
     void Commit();
 }

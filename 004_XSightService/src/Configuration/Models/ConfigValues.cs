@@ -1,4 +1,3 @@
-using DataStore.Models;
 using Newtonsoft.Json;
 
 namespace XSightService.Configuration.Models;

@@ -27,6 +27,7 @@ public class Watchlist
     public const string CONFIG_STORAGE = "availableStorage";
     public const string CONFIG_MEMORY = "availableMemory";
     public const string CONFIG_DEVICE_DROPPED = "deviceDrop";
+    public const string CONFIG_DEVICE_DROP_WINDOW = "deviceDropWindow";
 
 
     /// <summary>
@@ -54,6 +55,7 @@ public class Watchlist
         availableStorage = ConfigUtil.FindConfig<int>(CONFIG_STORAGE, configValues) ?? 0;
         availableMemory = ConfigUtil.FindConfig<int>(CONFIG_MEMORY, configValues) ?? 0;
         deviceDrop = ConfigUtil.FindConfig<int>(CONFIG_DEVICE_DROPPED, configValues) ?? 0;
+        deviceDropWindow = ConfigUtil.FindConfig<int>(CONFIG_DEVICE_DROP_WINDOW, configValues);
     }
 
     public int offScreenBrightness { get; }
@@ -74,4 +76,5 @@ public class Watchlist
     public int availableStorage { get; }
     public int availableMemory { get; }
     public int deviceDrop { get; }
+    public int? deviceDropWindow { get; }
 }

@@ -1,7 +1,7 @@
 using DataStore;
 using XSightService.Cookers.Models;
 using XSightService.Utils;
-using static DataStore.CollectorRaws;
+using DataStore.CollectorRaws;
 
 namespace XSightService.Cookers.Storage {
     public class FreeStorageSubCooker : ISubCooker<long> {

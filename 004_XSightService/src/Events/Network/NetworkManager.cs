@@ -8,8 +8,6 @@ using DataStore.Utils;
 
 namespace XSightService.Events.Network;
 
-public delegate void SignalStrengthChangedEventHandler(object sender, SignalStrengthEventArgs e);
-
 public sealed class NetworkManager
 {
     /// <summary>

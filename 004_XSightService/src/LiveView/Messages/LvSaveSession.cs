@@ -23,7 +23,7 @@ namespace XSightService.LiveView.Messages
             Log.D(TAG, "Process " + SessionId);
             var topicsData = sessionController.GetSession(SessionId).GetTopicsData();
             // Taken once so every topic is cut off at the same instant.
-            var currentTime = Utils.Util.GetCurrentTimeMillis;
+            var currentTime = global::XSightService.Utils.Util.GetCurrentTimeMillis;
             var topicOuts = new List<TopicOut>();
 
             foreach (var item in topicsData)

@@ -1,3 +1,4 @@
+using DataStore.Utils;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 using XSightService.LiveView.Interfaces;

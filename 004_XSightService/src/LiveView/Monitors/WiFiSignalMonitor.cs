@@ -20,7 +20,7 @@ namespace XSightService.LiveView.Monitors
         {
             Log.D(TAG, "Collect");
             // One reading is taken per cycle and sent unchanged to every session.
-            var wifiSignalPercentage = NetshUtils.GetSignalStrengthPercentage(NetworkType.WiFi);
+            var wifiSignalPercentage = NetshUtils.GetSignalStrengthPercentage(NetworkType.Wireless);
 
             foreach (ILvSession session in sessions)
             {

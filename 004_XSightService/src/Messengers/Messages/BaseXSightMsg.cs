@@ -1,4 +1,4 @@
-using Soti.Comm.Protocol;
+using Dratavo.Comm.Protocol;
 
 namespace XSightService.Messengers.Messages
 {
@@ -28,13 +28,13 @@ namespace XSightService.Messengers.Messages
         /// The id byte follows the base payload. DeserializePayload must read in exactly the same
         /// order.
         /// </summary>
-        protected override void SerializePayload(SotiStreamWriter writer)
+        protected override void SerializePayload(DratavoStreamWriter writer)
         {
             base.SerializePayload(writer);
             writer.Write(id);
         }
 
-        protected override void DeserializePayload(SotiStreamReader reader)
+        protected override void DeserializePayload(DratavoStreamReader reader)
         {
             base.DeserializePayload(reader);
             // Reads one byte, so id values stay within 0 to 255.

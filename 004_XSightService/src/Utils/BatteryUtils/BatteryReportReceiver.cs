@@ -74,7 +74,7 @@ namespace XSightService.Utils.BatteryUtils
         public void StopReceiver(EventHandler<BatteryRaw> batteryEventHandler)
         {
             EventBus.BatteryReportReceivers -= batteryEventHandler;
-            if (EventBus.GetSubscriptionCount<BatteryReport>() == 0)
+            if (EventBus.GetSubscriptionCount<BatteryRaw>() == 0)
             {
                 Dispose();
             }
@@ -96,6 +96,8 @@ namespace XSightService.Utils.BatteryUtils
         public void Dispose()
         { 
             Battery.AggregateBattery.ReportUpdated -= OnBatteryReportUpdate;
+            // The next access to instance builds a receiver that listens again.
+            lock (LOCK_OBJECT) batteryReportReceiver = null;
             GC.SuppressFinalize(this);
         }
     }

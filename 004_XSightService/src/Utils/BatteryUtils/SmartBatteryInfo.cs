@@ -3,7 +3,6 @@ using Dratavo.XTSocket.Ipc.controller;
 using Dratavo.XTSocket.Ipc.interfaces;
 using Dratavo.XTSocket.Ipc.models;
 using Dratavo.XTSocket.Error;
-using DataStore.DataModels;
 
 namespace XSightService.Utils.BatteryUtils
 {
