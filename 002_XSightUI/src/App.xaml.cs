@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using DataStore.Constants;
 using DataStore.Utils;
 using Microsoft.Windows.AppLifecycle;
-using WinUIEx;
 using XSightUI.Utils;
 
 // To learn more about WinUI, the WinUI project structure,
@@ -19,7 +18,7 @@ namespace XSightUI
     /// </summary>
     public partial class App : Application
     {
-      private WindowEx window = null!;
+      private MainWindow window = null!;
       private const string UI_INSTANCE_KEY = "dratavo-xsight-ui";
       private const string TAG = "XSight UI";
 

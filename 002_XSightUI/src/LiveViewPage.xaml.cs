@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
-using CommunityToolkit.WinUI.UI.Controls;
-using DataStore.DbContext;
-using DataStore.Provider;
-using DataStore.Services;
+using IPC.Models;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Media;
@@ -15,8 +12,6 @@ using Application = Microsoft.UI.Xaml.Application;
 using Process = System.Diagnostics.Process;
 using Task = System.Threading.Tasks.Task;
 using Microsoft.UI.Xaml.Data;
-using XSightUI.Enums;
-using DataGride = CommunityToolkit.WinUI.UI.Controls.DataGrid;
 using XSightUI.Utils;
 
 namespace XSightUI
@@ -37,6 +32,12 @@ namespace XSightUI
             NavigationCacheMode = NavigationCacheMode.Enabled;
             DataStore.Utils.Log.D(TAG, "LiveViewPage initialised");
 
+            // One column per SessionDetails property, headed by the resource of the same name.
+            foreach (var property in typeof(SessionDetails).GetProperties())
+            {
+                SetColumnHeader(property.Name);
+            }
+
             LiveViewModel.RequestLiveViewData();
         }
 
@@ -45,24 +46,18 @@ namespace XSightUI
             Frame.GoBack();
         }
         
-        void SessionsDataGrid_OnAutoGeneratingColumn(object sender, DataGridAutoGeneratingColumnEventArgs e)
+        void TableColumn_OnLoaded(object sender, RoutedEventArgs e)
         {
-            var name = e.Column.Header.ToString();
-            
-            SetColumnHeader((DataGridTextColumn)e.Column, name);
-            
             //  Set property to all column
-            TableColumnStyle.SetColumnStyle(e.Column);
+            TableColumnStyle.SetColumnStyle((TextBlock)sender);
         }
 
-        private void SetColumnHeader(DataGridTextColumn column, string header)
+        private void SetColumnHeader(string header)
         {
             // The resource strings store line breaks as the two characters backslash and n, so
             // they are turned into real newlines here. A header "Start\nTime" shows on two lines.
             header = Utils.Util.GetResourceString(header).Replace("\\n", Environment.NewLine);
 
-            column.Header = header;
-            
             headerList.Add(header);
         }
 

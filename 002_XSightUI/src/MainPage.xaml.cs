@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.ComponentModel;
 using DataStore.Utils;
 using Microsoft.UI.Dispatching;
 using Microsoft.UI.Xaml;
@@ -6,6 +8,7 @@ using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Input;
 using Microsoft.UI.Xaml.Media.Animation;
 using Microsoft.UI.Xaml.Navigation;
+using Windows.Networking.Connectivity;
 using XSightUI.IpcMessenger;
 using XSightUI.UI;
 using XSightUI.Utils;
@@ -24,6 +27,7 @@ namespace XSightUI
         private readonly AgentStatusViewModel agentStatusViewModel = AgentStatusViewModel.instance;
         private readonly LiveViewModel liveViewModel = LiveViewModel.instance;
         public OrientationViewModel orientationViewModel = OrientationViewModel.instance;
+        private readonly Dictionary<string, string> systemDetails = Util.GetSystemDetails();
 
         public MainPage()
         {
@@ -32,6 +36,10 @@ namespace XSightUI
             // and the live-view request run once, not on every back navigation.
             NavigationCacheMode = NavigationCacheMode.Required;
             SetLongPressProperty();
+            ShowHeaders();
+            ShowAgentStatus();
+            agentStatusViewModel.PropertyChanged += OnAgentStatusChanged;
+            PipeMessenger.instance.PropertyChanged += OnAgentStatusChanged;
 
             Log.D(TAG, "MainPage initialised");
             LiveViewModel.RequestLiveViewData();
@@ -43,6 +51,68 @@ namespace XSightUI
             // The XAML binding also drives IsEnabled; this re-syncs it because the page is cached
             // and the click handler disables the button before navigating away.
             lv_details_button.IsEnabled = liveViewModel.liveViewProvider.liveViewData.isLiveViewActive;
+        }
+
+        private void ShowHeaders()
+        {
+            txt_device_header.Text = Util.GetResourceString("device_header");
+            txt_agent_version_header.Text = Util.GetResourceString("agent_version_header");
+            txt_config_header.Text = Util.GetResourceString("config_header");
+            txt_comm_header.Text = Util.GetResourceString("comm_header");
+            txt_socket_header.Text = Util.GetResourceString("socket_header");
+            txt_live_view_header.Text = Util.GetResourceString("live_view_header");
+        }
+
+        private void OnAgentStatusChanged(object? sender, PropertyChangedEventArgs e)
+        {
+            ShowAgentStatus();
+        }
+
+        /// <summary>
+        /// Writes the details and the status bar from the agent's latest status. Runs on the UI
+        /// thread: AgentStatusViewModel and PipeMessenger raise their changes there.
+        /// </summary>
+        private void ShowAgentStatus()
+        {
+            var statusMsg = agentStatusViewModel.agentProvider.statusMsg;
+
+            txt_device_name.Text = string.Format(Util.GetResourceString("device_name"), Util.defaultIfEmpty(statusMsg.mcDeviceName, Util.NOT_AVAILABLE));
+            txt_device_model.Text = string.Format(Util.GetResourceString("device_model"),
+                Util.defaultIfEmpty($"{systemDetails[Util.DEVICE_MANUFACTURER]} {systemDetails[Util.SYSTEM_MODEL]}".Trim(), Util.UNKNOWN));
+            txt_device_os.Text = string.Format(Util.GetResourceString("device_os"), Util.defaultIfEmpty(statusMsg.osVersion, Util.NOT_AVAILABLE));
+
+            txt_agent_version_name.Text = Util.defaultIfEmpty(statusMsg.agentVersion, Util.NOT_AVAILABLE);
+
+            txt_server_name.Text = string.Format(Util.GetResourceString("server_name"), Util.defaultIfEmpty(statusMsg.xsightServerAddress, Util.NOT_AVAILABLE));
+            txt_connected_server_name.Text = string.Format(Util.GetResourceString("connected_server_name"), Util.defaultIfEmpty(statusMsg.xsightConnectedServer, Util.NOT_AVAILABLE));
+            txt_profile_name.Text = string.Format(Util.GetResourceString("profile_name"), Util.defaultIfEmpty(statusMsg.xsightProfileName, Util.NOT_AVAILABLE));
+            txt_config_delivery.Text = string.Format(Util.GetResourceString("config_delivery"), Util.GetDeliverySourceString(statusMsg.deliverySource));
+
+            // The connection type needs an internet profile, which is missing when offline.
+            txt_comm_status.Text = statusMsg.isConnected && NetworkInformation.GetInternetConnectionProfile() != null
+                ? Util.GetCommConnectedStatusString()
+                : Util.GetResourceString("disconnected");
+            txt_last_upload.Text = string.Format(Util.GetResourceString("last_upload"), Util.defaultIfEmpty(statusMsg.lastUpload, Util.NOT_AVAILABLE));
+
+            txt_socket_status.Text = Util.GetResourceString(string.IsNullOrEmpty(statusMsg.socketVersion) ? "socket_not_connected" : "socket_connected");
+            txt_socket_version.Text = string.Format(Util.GetResourceString("socket_version"), Util.defaultIfEmpty(statusMsg.socketVersion, Util.NOT_AVAILABLE));
+
+            // "disconnected" here is what the tap on the status bar checks before it reconnects.
+            if (!PipeMessenger.instance.IsConnected)
+            {
+                txt_connection_status.Text = Util.GetResourceString("agent_not_running");
+                btn_reconnect.Text = string.Empty;
+            }
+            else if (!statusMsg.isConnected)
+            {
+                txt_connection_status.Text = Util.GetResourceString("disconnected");
+                btn_reconnect.Text = Util.GetResourceString("reconnect");
+            }
+            else
+            {
+                txt_connection_status.Text = Util.GetResourceString(statusMsg.isAuthenticated ? "connected" : "authenticating");
+                btn_reconnect.Text = string.Empty;
+            }
         }
 
         private void SetLongPressProperty()

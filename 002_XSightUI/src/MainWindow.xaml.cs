@@ -2,7 +2,6 @@ using DataStore.Utils;
 using IPC;
 using Microsoft.UI.Windowing;
 using Microsoft.UI.Xaml;
-using Serilog;
 using System;
 using System.IO;
 using System.Threading.Tasks;
@@ -13,7 +12,7 @@ using XSightUI.ViewModel;
 
 namespace XSightUI
 {
-    public sealed partial class MainWindow : WinUIEx.WindowEx
+    public sealed partial class MainWindow : Window
     {
         private const string TAG = "XSight Window";
 
@@ -76,6 +75,28 @@ namespace XSightUI
             // layout starts from a square window.
             this.appWindow.Closing += onAppWindowClosing;
             this.appWindow.Resize(new SizeInt32 { Width = 1000, Height = 1000 });
+        }
+
+        public int MinWidth
+        {
+            get => ((OverlappedPresenter)appWindow.Presenter).PreferredMinimumWidth ?? 0;
+            set => ((OverlappedPresenter)appWindow.Presenter).PreferredMinimumWidth = value;
+        }
+
+        public int MinHeight
+        {
+            get => ((OverlappedPresenter)appWindow.Presenter).PreferredMinimumHeight ?? 0;
+            set => ((OverlappedPresenter)appWindow.Presenter).PreferredMinimumHeight = value;
+        }
+
+        /// <summary>
+        /// Centres the window in the work area of the display it is on.
+        /// </summary>
+        public void CenterOnScreen()
+        {
+            RectInt32 workArea = DisplayArea.GetFromWindowId(appWindow.Id, DisplayAreaFallback.Nearest).WorkArea;
+            appWindow.Move(new PointInt32(workArea.X + (workArea.Width - appWindow.Size.Width) / 2,
+                                          workArea.Y + (workArea.Height - appWindow.Size.Height) / 2));
         }
 
         private void SetCustomTitleBar(AppWindowTitleBar titleBar)

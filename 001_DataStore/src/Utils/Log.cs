@@ -12,10 +12,15 @@ public static class Log
 
     public static void Init(string logFilePath)
     {
-        using (var db = new XSightDbContext())
+        // The desktop app may start before the service has created the tables.
+        try
         {
+            using var db = new XSightDbContext();
             if (Enum.TryParse(db.GlobalSettingsRaws.Get(GlobalSettingsKeys.LOG_LEVEL), true, out LogEventLevel level))
                 levelSwitch.MinimumLevel = level;
+        }
+        catch (Microsoft.Data.Sqlite.SqliteException)
+        {
         }
 
         Serilog.Log.Logger = new LoggerConfiguration()

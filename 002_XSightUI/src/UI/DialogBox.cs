@@ -45,8 +45,8 @@ namespace XSightUI.UI
 
         public void Hide()
         {
-            // Throws if Show has never been called, because the field is still null.
-            contentdialog.Hide();
+            // Does nothing if Show has never been called.
+            contentdialog?.Hide();
         }
     }
 }

@@ -43,9 +43,9 @@ namespace XSightUI.UI
 
         private void log_dropdown_btn_SelectionChanged(Object sender, EventArgs e)
         {
-            // This cast relies on SelectedItem holding a string, whereas the items supplied above
-            // are enum values.
-            var selectedValue = (string)log_dropdown_btn.SelectedItem;
+            // The items are LogEventLevel values, the first selection is the stored name; both
+            // give the level's name.
+            var selectedValue = log_dropdown_btn.SelectedItem?.ToString() ?? Util.GetLogLevel();
 
             // dont send request to agent if it's the same level
             if (Util.GetLogLevel() != selectedValue)

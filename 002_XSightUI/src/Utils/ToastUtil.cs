@@ -1,4 +1,4 @@
-using CommunityToolkit.WinUI.Notifications;
+using Microsoft.Toolkit.Uwp.Notifications;
 using DataStore.Utils;
 using System;
 using Windows.Foundation;

@@ -8,7 +8,7 @@ using Serilog.Events;
 using System;
 using System.Collections.Generic;
 using System.IO;
-using Windows.ApplicationModel.Resources;
+using Microsoft.Windows.ApplicationModel.Resources;
 using Windows.Networking.Connectivity;
 using static XSightUI.Utils.ToastUtil;
 
@@ -24,6 +24,9 @@ namespace XSightUI.Utils
         public const string DEBUG_UNKNOWN = "debug_unknown";
         public const string SYSTEM_MODEL = "SystemModel";
         public const string DEVICE_MANUFACTURER = "DeviceManufacturer";
+
+        // MRT Core reads the app's resources.pri; the UWP loader needs a package and a view.
+        private static readonly ResourceLoader resourceLoader = new ResourceLoader();
 
         public static Dictionary<string, string> GetSystemDetails()
         {
@@ -86,7 +89,7 @@ namespace XSightUI.Utils
         /// </summary>
         /// <param name="key">resource key</param>
         /// <returns></returns>
-        public static string GetResourceString(string key) => ResourceLoader.GetForViewIndependentUse().GetString(key);
+        public static string GetResourceString(string key) => resourceLoader.GetString(key);
 
         public static string GetCommConnectedStatusString()
         {
@@ -175,7 +178,7 @@ namespace XSightUI.Utils
             ImageSource imageSource = null;
             // Prefixes the app package scheme so the path resolves against packaged content, e.g.
             // "Assets/icon.svg" becomes an ms-appx URI.
-            imagePath = Path.Combine("ms-appx://", imagePath);
+            imagePath = Path.Combine("ms-appx:///", imagePath);
 
             // SVG needs SvgImageSource; every other extension, including none, is loaded as a
             // bitmap.

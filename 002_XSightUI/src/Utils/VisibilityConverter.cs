@@ -6,7 +6,7 @@ using System.Collections.Generic;
 
 namespace XSightUI.Utils
 {
-    class VisibilityConverter : IValueConverter
+    public class VisibilityConverter : IValueConverter
     {
         /// <summary>
         /// Shows the bound element only when the list holds more than one battery message.

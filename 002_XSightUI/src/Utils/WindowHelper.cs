@@ -22,5 +22,14 @@ namespace XSightUI.Utils
             //try find existing instance
             return Process.GetProcessById(processId);
         }
+
+        /// <summary>
+        /// Restores the process's main window if it is minimised and gives it the focus.
+        /// </summary>
+        public static void BringWindowToFront(Process process)
+        {
+            ShowWindow(process.MainWindowHandle, SW_RESTORE);
+            SetForegroundWindow(process.MainWindowHandle);
+        }
     }
 }
