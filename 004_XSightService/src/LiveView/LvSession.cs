@@ -404,7 +404,7 @@ namespace XSightService.LiveView
             // topic 0 uses the location comparison.
             return currentValue switch
             {
-                LvError => currentValue.code != prevValue.Error,
+                LvError => !Equals(currentValue.code, prevValue.Error),
                 null => currentValue != prevValue.Value,
                 _ => topic.Id == 0
                          ? IsLocationSignificantChanged(prevValue, currentValue, topic)

@@ -14,13 +14,14 @@ namespace XSightService.LiveView.Models
         public const string ALL_ALL_ALL = "all,all,all";
 
         /// <summary>
-        /// Expects at least two comma-separated parts, the first an integer, or parsing throws.
+        /// Expects at least two comma-separated parts, or parsing throws. A first part that is not
+        /// a number, as in "all", sets no age limit, as 0 does.
         /// Only an exact second part "disp" sets DisplayOnly, so "sdisp" does not.
         /// </summary>
         private static (int Time, bool DisplayOnly) Parse(string style)
         {
             var components = style.Split(',');
-            var time = int.Parse(components[0]);
+            int.TryParse(components[0], out var time);
             var displayOnly = (components[1] ?? "") == "disp";
 
             return (time, displayOnly);

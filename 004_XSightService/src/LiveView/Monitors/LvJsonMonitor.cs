@@ -49,7 +49,15 @@ namespace XSightService.LiveView.Monitors
                 return new LvError(6);
             }
 
-            JObject json = JObject.Parse(File.ReadAllText(fileName));
+            JObject json;
+            try
+            {
+                json = JObject.Parse(File.ReadAllText(fileName));
+            }
+            catch (JsonException)
+            {
+                return new LvError(7);
+            }
             foreach (var topicIn in topicIns)
             {
                 var value = GetJsonValue(json, topicIn.Key!);
