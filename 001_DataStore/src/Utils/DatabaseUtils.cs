@@ -37,6 +37,8 @@ public static class DatabaseUtils
 
             using var db = new XSightDbContext();
             db.Database.Migrate();
+            // The service writes from several threads: in WAL mode a commit never waits on readers.
+            db.Database.ExecuteSqlRaw("PRAGMA journal_mode=WAL;");
         }
         catch (Exception e)
         {

@@ -98,8 +98,8 @@ internal class AgentUIAppController
                 // only arrive from a connected client.
                 SendLiveViewMsg();
                 break;
-            case "set-log-level":
-                // Only the first parameter is used. An empty parameter list makes First() throw.
+            case "set-log-level" when !string.IsNullOrEmpty(agentCommand.parameters.FirstOrDefault()):
+                // Only the first parameter is used. The command without a level is ignored.
                 Log.SetLogLevel(agentCommand.parameters.First());
                 break;
             case "xtsocket-msg":

@@ -53,6 +53,7 @@ public class CollectorController
                 collector.Clear(toStopPeriod); // Clear at top if debug can't see log in collector
                 collector.Stop();
             }
+            baseController.runningCollectors.RemoveWhere(collector => toStop.Contains(collector.GetName()));
         }
     }
 
@@ -146,6 +147,8 @@ public class CollectorController
             {
                 collector.Stop();
             }
+            // A later start finds none running and starts them again.
+            baseController.runningCollectors.Clear();
         }
         Log.D(TAG, "Collector stopped");
     }

@@ -15,8 +15,8 @@ namespace XSightService.Controllers;
 
 /// <summary>
 /// Runs the cookers over the data collected since the last successful cook and sends the result
-/// as one CookedDataMsg. The cook window is (cooker last run, collector last run]; the server's
-/// acknowledgement (OnSuccess) moves the cooker last run forward.
+/// as one CookedDataMsg. The cook window is (cooker last run, collector last run]; once the server
+/// acknowledges it, the cooker last run moves forward and OnSuccess tells each cooker.
 /// </summary>
 public class CookerController
 {
@@ -108,7 +108,7 @@ public class CookerController
         var cookerLastRun = DbUtil.GetCookerLastRun();
         // Before the first successful cook, the window is one cooker period long.
         var startTime = cookerLastRun != 0 ? cookerLastRun : endTime - baseController.cookerPeriod;
-        if (cookStatus == CookStatusStrings.CAN_COOK && endTime <= startTime)
+        if (cookStatus == CookStatusStrings.CAN_COOK && (endTime <= startTime || endTime > Util.GetCurrentTimeMillis))
         {
             cookStatus = isManual && cookerLastRun != 0
                 ? CookStatusStrings.DATA_ALREADY_SENT

@@ -158,7 +158,7 @@ namespace XSightService.Cookers {
             IEnumerable<SmartBatteryRaw> sbRaws;
             using (var db = new XSightDbContext()) {
                 sbRaws = db.SmartBatteryRaws
-                    .GetByTime(sbRaw.time - GetMillisFromMin(30), sbRaw.time);
+                    .GetByTime(sbRaw.time - GetMillisFromMin(30), sbRaw.time - 1);
             }
 
             var rawsBySlot = sbRaws.Where(it => it.slot == sbRaw.slot)

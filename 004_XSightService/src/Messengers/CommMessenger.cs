@@ -261,15 +261,14 @@ namespace XSightService.Messengers
         }
 
         /// <summary>
-        /// Also runs from InitCommClient, so each new connection attempt restarts the backoff count
-        /// at zero.
+        /// Also runs from InitCommClient, before each new connection attempt; the backoff count is
+        /// kept until a connection succeeds.
         /// </summary>
         public override void Dispose()
         {
             if (commClient == null)
                 return;
 
-            disconnectCount = 0;
             // Unhooked before disconnecting, so any connection event raised during teardown cannot
             // schedule a reconnect.
             commClient.Connected -= CommClientConnectionReceiver;

@@ -120,6 +120,8 @@ public static class CommUtils
         using XSightDbContext db = new();
         // Must store the same ToString form that GetDeviceConnectMsgJson compares against.
         db.GlobalSettingsRaws.Put(LAST_DEVICE_INFO, deviceInfoMsg.ToString());
+        // The carrier the server knows, which a successful cook compares with the current one.
+        db.GlobalSettingsRaws.Put(GlobalSettingsKeys.LAST_CARRIER, deviceInfoMsg.carrier);
     }
 
     /// <summary>

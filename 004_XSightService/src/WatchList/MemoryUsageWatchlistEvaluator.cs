@@ -34,7 +34,7 @@ internal class MemoryUsageWatchlistEvaluator : BaseWatchlistEvaluator
         RamUsageRaw? ramUsageRaw;
         using (XSightDbContext db = new())
         {
-            ramUsageRaw = db.RamUsageRaws.GetRawBefore(timeEnd);
+            ramUsageRaw = db.RamUsageRaws.GetRawBeforeOrAt(timeEnd);
         }
 
         if (ramUsageRaw is null)

@@ -38,7 +38,7 @@ internal class StorageUsageWatchlistEvaluator : BaseWatchlistEvaluator
         StorageUsageRaw? storageUsageRaw;
         using (XSightDbContext db = new())
         {
-            storageUsageRaw = db.StorageUsageRaws.GetRawBefore(timeEnd);
+            storageUsageRaw = db.StorageUsageRaws.GetRawBeforeOrAt(timeEnd);
         }
 
         // No sample means nothing is flagged and nothing is logged.

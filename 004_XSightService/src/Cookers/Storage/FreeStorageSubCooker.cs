@@ -13,12 +13,12 @@ namespace XSightService.Cookers.Storage {
         }
 
         /// <summary>
-        /// Uses the latest reading before the period ends, which may fall before the period starts.
+        /// Uses the latest reading up to the period end, which may fall before the period starts.
         /// Returns 0 when there is no reading.
         /// </summary>
         public long GetAggregate() {
             using var db = new XSightDbContext();
-            var storaqeUsageRaw = db.StorageUsageRaws.GetRawBefore(timePeriod.endTime);
+            var storaqeUsageRaw = db.StorageUsageRaws.GetRawBeforeOrAt(timePeriod.endTime);
             return storaqeUsageRaw?.internalFree ?? 0;
         }
     }

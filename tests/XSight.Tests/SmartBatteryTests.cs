@@ -1,0 +1,69 @@
+using DataStore;
+using DataStore.CollectorRaws;
+using DataStore.GlobalSettingsRaws;
+using DataStore.Utils;
+using Dratavo.Comm.Protocol;
+using Newtonsoft.Json.Linq;
+using XSightService.Cookers;
+using XSightService.Messengers.Messages;
+using XSightService.Utils;
+
+namespace XSight.Tests;
+
+[Collection("Database")]
+public class SmartBatteryTests
+{
+    [Fact]
+    public void DiscoveredSocketIsReportedAndTheServersConfigStoredAndApplied()
+    {
+        using var rig = new AgentRig();
+        var socket = AgentRig.Device["smartBatterySockets"]![0]!;
+        var info = rig.Take(MessageType.SMART_INFO)!;
+        Assert.Equal((AgentRig.DEVICE_ID, 0, (string)socket["progId"]!), (info.ReadDratavoString(), info.ReadInt32(), info.ReadDratavoString()));
+        info.ReadInt64();
+        var batteries = socket["btyInfo"]!.Select(it => (string)it["id"]!).ToList();
+        Assert.Equal(batteries, JArray.Parse(info.ReadDratavoString()!).Select(it => (string)it["id"]!));
+        using (var db = new XSightDbContext())
+            Assert.Equal(batteries[0], db.GlobalSettingsRaws.Get(GlobalSettingsKeys.BATTERY_ID));
+        Assert.All(rig.controller.GetXtSocketMsg().batteryDetails, it => Assert.False(it.isAuthenticated));
+
+        const string config = "{\"pollInterval\":30}";
+        rig.Send(MessageType.SMART_INFO, w =>
+        {
+            w.Write((byte)1); w.Write(AgentRig.DEVICE_ID); w.Write(0); w.Write((string)socket["progId"]!);
+            w.Write(0L); w.Write(""); w.Write(0L); w.Write(config);
+        });
+        AgentRig.Wait(() => DbUtil.GetSocketConfig() == config);
+        var details = rig.controller.GetXtSocketMsg().batteryDetails;
+        Assert.Equal(socket["btyInfo"]!.Select(it => ((string)it["id"]!, (int)it["curChrg"]!, true)),
+            details.Select(it => (it.id, it.currCharge, it.isAuthenticated)));
+        var status = rig.controller.GetAgentStatusMsg();
+        Assert.Equal((string)socket["info"]!["sockInfo"]!, status.socketVersion);
+        Assert.All(status.socketList.Single().smartBatteryList, it => Assert.Equal(config, it.config));
+    }
+
+    [Fact]
+    public void ChargeAndDischargePerBatteryFromTheReadingBeforeTheWindow()
+    {
+        DatabaseUtils.MigrateXSightDatabase();
+        DatabaseUtils.WipeAllTables();
+        const long minute = 60000L, start = 1000 * minute;
+        using (var db = new XSightDbContext())
+            db.SmartBatteryRaws.Insert(new[]
+            {
+                new SmartBatteryRaw(start - minute, "p", 0, "A", 3000, 4000, 10),
+                new SmartBatteryRaw(start + minute, "p", 0, "A", 2500, 4000, 11),
+                new SmartBatteryRaw(start + 2 * minute, "p", 0, "A", 2700, 4000, 11),
+                new SmartBatteryRaw(start + minute, "p", 1, "B", 1000, 2000, 5),
+                // B taken out of its slot.
+                new SmartBatteryRaw(start + 2 * minute, "p", 1, "", 0, 0, 0)
+            });
+
+        var msg = new CookedDataMsg();
+        new SmartBatteryCooker().Cook(new TimePeriod(start, start + 3 * minute), false, msg);
+        var cooked = msg.smartDataList.ToDictionary(it => it.mfgBatteryId);
+        Assert.Equal((500, 2 * minute, 200, 67, 11, 4000),
+            (cooked["A"].dischargeLevel, cooked["A"].dischargeTime, cooked["A"].chargeGain, cooked["A"].chargeLevel, cooked["A"].cycleCount, cooked["A"].currentCapacity));
+        Assert.Equal((0, 0, 50, 5), (cooked["B"].dischargeLevel, cooked["B"].chargeGain, cooked["B"].chargeLevel, cooked["B"].cycleCount));
+    }
+}
