@@ -1,8 +1,6 @@
 // Stand-in for the maker's comm library (Dratavo.Comm.Protocol): the TCP client of the XSight
 // server, with keep-alive pulses.
-using System.Net.Security;
 using System.Net.Sockets;
-using System.Security.Authentication;
 using System.Security.Cryptography.X509Certificates;
 
 namespace Dratavo.Comm.Protocol;
@@ -36,7 +34,7 @@ public class CommClient : IDisposable
     }
 
     /// <summary>
-    /// A certificate, when given, is presented as the client certificate over TLS.
+    /// The agent passes no certificate; the link is plain TCP.
     /// </summary>
     public bool Connect(string host, ushort port, X509Certificate2? certificate)
     {
@@ -51,14 +49,8 @@ public class CommClient : IDisposable
                 return false;
             }
             stream = client.GetStream();
-            if (certificate != null)
-            {
-                var ssl = new SslStream(stream);
-                ssl.AuthenticateAsClient(host, new X509CertificateCollection { certificate }, false);
-                stream = ssl;
-            }
         }
-        catch (Exception e) when (e is AggregateException or SocketException or IOException or AuthenticationException)
+        catch (Exception e) when (e is AggregateException or SocketException or IOException)
         {
             client.Dispose();
             return false;

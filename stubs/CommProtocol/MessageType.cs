@@ -5,7 +5,6 @@ public static class MessageType
 {
     public const int COMM_PULSE = 1;
     public const int COOK_DATA = 240;
-    public const int AGENT_CONFIG = 241;
     public const int DEVICE_INFO = 242;
     public const int DEVICE_CONNECT = 243;
     public const int DEVICE_MUX = 244;
