@@ -63,10 +63,7 @@ public class CookerController
     {
         if (baseController.cookerPeriod <= 0) return;
         var nextCookTime = Util.GetNextWholeTime(baseController.cookerPeriod) + GetRandomCookOffset();
-        using (var db = new XSightDbContext())
-        {
-            db.GlobalSettingsRaws.Put(GlobalSettingsKeys.NEXT_COOKER_TIME, nextCookTime.ToString());
-        }
+        DbUtil.SetNextCookerTime(nextCookTime);
         TimeScheduler.instance.ScheduleSingleTimer(GetTask(), Math.Max(0, nextCookTime - Util.GetCurrentTimeMillis));
         Log.D(TAG, "next cook will be at: " + Util.GetFormattedDateString(nextCookTime));
     }
@@ -135,16 +132,16 @@ public class CookerController
         var agentConfig = ConfigManagerFactory.GetInstance<AgentConfigManager>("prof")?.config;
         var connectionStatus = Util.GetConnectionStatus();
         // Cellular and roaming links are used only when the profile allows them; Wi-Fi or
-        // Ethernet alongside them always is.
+        // Ethernet alongside them always is. A roaming link is cellular too: uploadRoaming rules it.
         var isMeteredOnly = !connectionStatus.isWifi && !connectionStatus.isEthernet &&
-                            ((connectionStatus.isCellular && !(agentConfig?.uploadCellular ?? false)) ||
-                             (connectionStatus.isRoaming && !(agentConfig?.uploadRoaming ?? false)));
+                            (connectionStatus.isRoaming ? !(agentConfig?.uploadRoaming ?? false)
+                                : connectionStatus.isCellular && !(agentConfig?.uploadCellular ?? false));
         if (!connectionStatus.isConnected || isMeteredOnly) return CookStatusStrings.CELLULAR_OR_ROAMING_CONNECTION;
         if (!messenger.IsConnected()) return CookStatusStrings.NO_CONNECTION;
         if (!messenger.IsAuthenticated())
         {
             // The server answers an agent it does not support with a status other than 1.
-            var agentStatus = GetSetting(GlobalSettingsKeys.AGENT_STATUS);
+            var agentStatus = DbUtil.GetAgentStatus();
             return agentStatus is null or "1" ? CookStatusStrings.NOT_AUTHENTICATED : CookStatusStrings.INCOMPATIBLE_AGENT_VERSION;
         }
         return CookStatusStrings.CAN_COOK;
@@ -154,7 +151,7 @@ public class CookerController
     {
         Log.D(TAG, $"cooking {Util.GetFormattedDateString(timePeriod.startTime)} - {Util.GetFormattedDateString(timePeriod.endTime)}");
         // Nothing stored means no cook has succeeded yet.
-        var isFirstCook = !bool.TryParse(GetSetting(GlobalSettingsKeys.PREF_FIRST_COOK), out var firstCook) || firstCook;
+        var isFirstCook = DbUtil.IsFirstCook();
         var cookedDataMsg = new CookedDataMsg
         {
             deviceId = McUtils.GetDeviceId(),
@@ -163,7 +160,7 @@ public class CookerController
             timeOffset = (int)DateTimeOffset.Now.Offset.TotalMinutes,
             timeStart = timePeriod.startTime,
             timeEnd = timePeriod.endTime,
-            batteryId = GetSetting(GlobalSettingsKeys.BATTERY_ID) ?? "",
+            batteryId = DbUtil.GetBatteryId(),
             carrier = Util.GetCellCarrierName()
         };
         lock (baseController.runningCookers)
@@ -199,12 +196,6 @@ public class CookerController
         if (cookedDataMsg.appEventList.Count > 0) flags |= 1 << (int)CookedDataType.Application;
         if (cookedDataMsg.locDataList.Count > 0) flags |= 1 << (int)CookedDataType.Location;
         return flags;
-    }
-
-    private static string? GetSetting(string key)
-    {
-        using var db = new XSightDbContext();
-        return db.GlobalSettingsRaws.Get(key);
     }
 
     private static string GetProfileConfigId()

@@ -40,7 +40,13 @@ public static class DbUtil
 
     public static void SetCookStatus(string status) => Put(GlobalSettingsKeys.PREF_COOK_STATUS, status);
 
+    public static bool IsFirstCook() => !bool.TryParse(Get(GlobalSettingsKeys.PREF_FIRST_COOK), out var isFirst) || isFirst;
+
     public static void SetFirstCook(bool isFirstCook) => Put(GlobalSettingsKeys.PREF_FIRST_COOK, isFirstCook.ToString());
+
+    public static long GetNextCookerTime() => GetLong(GlobalSettingsKeys.NEXT_COOKER_TIME);
+
+    public static void SetNextCookerTime(long time) => Put(GlobalSettingsKeys.NEXT_COOKER_TIME, time.ToString());
 
     public static long GetLastUploadTime() => GetLong(GlobalSettingsKeys.COOKER_LAST_UPLOAD_TIME);
 
@@ -59,6 +65,8 @@ public static class DbUtil
     public static void SetConnectedXasServer(string hostPort) => Put(GlobalSettingsKeys.CONNECTED_XAS_SERVER, hostPort);
 
     public static void SetControllerStartTime() => Put(GlobalSettingsKeys.CONTROLLER_START_TIME, Util.GetCurrentTimeMillis.ToString());
+
+    public static string? GetAgentStatus() => Get(GlobalSettingsKeys.AGENT_STATUS);
 
     public static void SetAgentStatus(int status) => Put(GlobalSettingsKeys.AGENT_STATUS, status.ToString());
 
@@ -90,6 +98,8 @@ public static class DbUtil
     public static string? GetSocketConfig() => Get(GlobalSettingsKeys.EXTRA_SOCKET_CONFIG);
 
     public static void SetSocketConfig(string json) => Put(GlobalSettingsKeys.EXTRA_SOCKET_CONFIG, json);
+
+    public static string GetBatteryId() => Get(GlobalSettingsKeys.BATTERY_ID, "") ?? "";
 
     public static void SetBatteryId(string? batteryId) => Put(GlobalSettingsKeys.BATTERY_ID, batteryId ?? "");
 }

@@ -3,6 +3,7 @@ using DataStore.Constants;
 using Windows.Devices.Power;
 using Windows.Networking.Connectivity;
 using XSightService.Configuration;
+using XSightService.Collectors.Utils;
 using XSightService.Configuration.Managers;
 
 namespace XSightService.Utils;
@@ -88,16 +89,11 @@ public static class Util
     }
 
     /// <summary>
-    /// One cooker period after the last cook, or the next whole period when none has run yet.
-    /// Empty while no cook config is loaded.
+    /// The time the next cook is scheduled for; empty before one is scheduled.
     /// </summary>
     public static string GetNextUploadString()
     {
-        var cookConfig = ConfigManagerFactory.GetInstance<CookConfigManager>("cookCfg")?.config;
-        if (cookConfig == null) return "";
-        var cookerPeriod = cookConfig.cookerPeriod.GetMillisFromMin();
-        var cookerLastRun = DbUtil.GetCookerLastRun();
-        return GetFormattedDateString(cookerLastRun > 0 ? cookerLastRun + cookerPeriod : GetNextWholeTime(cookerPeriod));
+        return GetFormattedDateString(DbUtil.GetNextCookerTime());
     }
 
     /// <summary>
@@ -159,10 +155,9 @@ public static class Util
         return new ConnectionStatus(isConnected, isWifi, isCellular, isRoaming, isEthernet);
     }
 
-    private static List<ConnectionProfile> GetConnectedProfiles()
+    private static IReadOnlyList<ConnectionProfile> GetConnectedProfiles()
     {
-        return NetworkInformation.FindConnectionProfilesAsync(new ConnectionProfileFilter { IsConnected = true })
-            .GetAwaiter().GetResult().ToList();
+        return NetworkUtils.GetConnectedConnProfiles().GetAwaiter().GetResult();
     }
 
     /// <summary>
