@@ -3,7 +3,6 @@ using DataStore.CollectorRaws;
 using DataStore.Utils;
 using IPC.NamedPipes;
 using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 using XSightService.Collectors;
 using XSightService.Cookers.Battery;
 using XSightService.Cookers.Models;
@@ -19,18 +18,18 @@ public class CollectionTests
     {
         using var rig = new AgentRig();
         using var notifyApp = new PipeClient("xsight-notify-icon-app-pipe");
-        await notifyApp.StartOrConnect().WaitAsync(TimeSpan.FromSeconds(10));
-        var end = Util.GetPassedWholeTime(AgentRig.COLLECTOR_PERIOD);
-        notifyApp.Send(JsonConvert.SerializeObject(new PorcessIdRaw { processId = Environment.ProcessId, time = end - 1000 }));
-        AgentRig.Wait(() =>
+        await notifyApp.StartOrConnect().WaitAsync(TIMEOUT);
+        notifyApp.Send(JsonConvert.SerializeObject(new PorcessIdRaw { processId = Environment.ProcessId, time = Util.GetPassedWholeTime(AgentRig.COLLECTOR_PERIOD) - 1000 }));
+        long end = 0;
+        Wait(() =>
         {
-            rig.Collect();
+            end = rig.Collect();
             using var db = new XSightDbContext();
             return db.ForegroundApplicationRaws.GetAll().Any();
         });
         rig.controller.OnSleep();
 
-        var device = AgentRig.Device;
+        var device = Device;
         var battery = device["battery"]!;
         var wmi = device["wmi"]!["root\\CIMV2"]!;
         var sockets = device["smartBatterySockets"]![0]!;
@@ -71,7 +70,7 @@ public class CollectionTests
         DatabaseUtils.MigrateXSightDatabase();
         DatabaseUtils.WipeAllTables();
         const long minute = 60000L, start = 1000 * minute;
-        var design = (int)AgentRig.Device["battery"]!["designCapacityInMilliwattHours"]!;
+        var design = (int)Device["battery"]!["designCapacityInMilliwattHours"]!;
         (int at, int level, int plugged)[] readings =
         {
             (0, 60, 3), (10, 100, 3), (50, 100, 1), // overcharged 40 min: bad
@@ -90,8 +89,7 @@ public class CollectionTests
         Assert.Equal(8, helper.GetAggregateOf<int>("battery_charge_type"));
         Assert.Equal(94, helper.GetAggregateOf<int>("battery_level"));
         Assert.Equal(8000, helper.GetAggregateOf<int>("battery_health"));
-        using (var db = new XSightDbContext())
-            Assert.Equal("0", db.GlobalSettingsRaws.Get("BatteryLastOverChargeTime"));
+        Assert.Equal("0", Setting("BatteryLastOverChargeTime"));
 
         // A drop that began before the window counts only the window's time.
         using (var db = new XSightDbContext())

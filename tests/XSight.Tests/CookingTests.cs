@@ -1,78 +1,35 @@
-using System.Collections.Concurrent;
-using System.Net;
-using System.Net.Sockets;
-using System.Runtime.CompilerServices;
 using DataStore;
 using DataStore.CollectorRaws;
-using DataStore.Constants;
 using DataStore.GlobalSettingsRaws;
-using DataStore.Utils;
 using Dratavo.Comm.Protocol;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using XSightService.Configuration.Models;
 using XSightService.Controllers;
+using XSightService.Messengers.Messages;
 using XSightService.Model;
 using XSightService.Utils;
 
 namespace XSight.Tests;
 
 /// <summary>
-/// The agent's controller started against an in-test XSight server on the comm library's framing.
-/// The server authenticates the device, answers the first config sync with the given configs and
-/// each cooked upload with cookReply, and keeps every frame it gets.
+/// The agent's controller started against an XasServer, which authenticates the device (unless told
+/// not to) and answers the first config sync with Config("1").
 /// </summary>
 internal sealed class AgentRig : IDisposable
 {
-    public const string DEVICE_ID = "TEST-DEVICE-1";
     public const long COLLECTOR_PERIOD = 3600000L;
     public const long COOKER_PERIOD = 3 * COLLECTOR_PERIOD;
-    private static readonly string DEVICE_FILE = Path.Combine(Path.GetTempPath(), $"xsight-test-device-{Environment.ProcessId}.json");
-    private readonly TcpListener listener = new(IPAddress.Loopback, 0);
-    private readonly BlockingCollection<(int type, byte[] body)> frames = new();
-    private readonly string? pdbBefore;
-    private Stream? stream;
-    private string? config;
-    public int cookReply = 2;
-    public readonly XSightController controller = new();
+    public readonly XasServer server = new();
+    public readonly XSightController controller;
 
-    /// <summary>
-    /// The stand-ins read a copy of stubs/device.json, which tests may edit. Its paths relative to
-    /// the service's working folder are made absolute.
-    /// </summary>
-    [ModuleInitializer]
-    internal static void UseDeviceFileCopy()
+    public AgentRig(bool authenticate = true)
     {
-        var dir = new DirectoryInfo(AppContext.BaseDirectory);
-        while (!File.Exists(Path.Combine(dir.FullName, "XSight.sln"))) dir = dir.Parent!;
-        File.WriteAllText(DEVICE_FILE, File.ReadAllText(Path.Combine(dir.FullName, "stubs", "device.json"))
-            .Replace("\"Programs/", $"\"{dir.FullName}/stubs/device-agent/Programs/"));
-        Environment.SetEnvironmentVariable("XSIGHT_DEVICE_FILE", DEVICE_FILE);
-    }
-
-    public static JObject Device => JObject.Parse(File.ReadAllText(DEVICE_FILE));
-
-    public static void EditDevice(Action<JObject> edit)
-    {
-        var device = Device;
-        edit(device);
-        File.WriteAllText(DEVICE_FILE, device.ToString());
-    }
-
-    public AgentRig(bool authenticate = true, params (string name, string value)[] prof)
-    {
-        DatabaseUtils.MigrateXSightDatabase();
-        DatabaseUtils.WipeAllTables();
-        listener.Start();
-        pdbBefore = File.Exists(Constant.PATH_PDB_FILE) ? File.ReadAllText(Constant.PATH_PDB_FILE) : null;
-        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(Constant.PATH_PDB_FILE))!);
-        File.WriteAllText(Constant.PATH_PDB_FILE, $"[Device]\nDeviceID={DEVICE_ID}\n[XSight]\nToken=test\n" +
-                                                  $"serveraddresses=127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}\n");
-        config = Config("1", prof);
-        Task.Run(() => Serve(authenticate));
-        controller.Start();
+        if (!authenticate) server.authReply = null;
+        server.configReplies.Enqueue(Config("1"));
+        controller = server.StartAgent();
         // The next cook is scheduled last of all the config's work.
-        Wait(() => authenticate ? NextCookTime() != null : controller.messenger!.IsConnected());
+        Wait(() => authenticate ? Setting(GlobalSettingsKeys.NEXT_COOKER_TIME) != null : controller.messenger!.IsConnected());
     }
 
     /// <summary>
@@ -98,96 +55,22 @@ internal sealed class AgentRig : IDisposable
         }.ToString();
     }
 
-    public static string? NextCookTime()
-    {
-        using var db = new XSightDbContext();
-        return db.GlobalSettingsRaws.Get(GlobalSettingsKeys.NEXT_COOKER_TIME);
-    }
-
     public void ApplyConfig(string json) => controller.OnXSightConfigReceive(JsonConvert.DeserializeObject<ConfigSyncMsg>(json)!);
 
     /// <summary>
-    /// Collects the collector period that ended last.
+    /// Collects the collector period that ended last and returns the end the controller collected to.
     /// </summary>
     public long Collect()
     {
-        var end = Util.GetPassedWholeTime(COLLECTOR_PERIOD);
-        DbUtil.SetCollectorLastRun(end - COLLECTOR_PERIOD);
+        DbUtil.SetCollectorLastRun(Util.GetPassedWholeTime(COLLECTOR_PERIOD) - COLLECTOR_PERIOD);
         controller.DoCollection();
-        return end;
-    }
-
-    private void Serve(bool authenticate)
-    {
-        try
-        {
-            using var client = listener.AcceptTcpClient();
-            stream = client.GetStream();
-            while (true)
-            {
-                var header = new byte[8];
-                stream.ReadExactly(header);
-                var body = new byte[BitConverter.ToInt32(header, 0) - 4];
-                stream.ReadExactly(body);
-                var type = BitConverter.ToInt32(header, 4);
-                var reader = new DratavoStreamReader(new MemoryStream(body));
-                var id = reader.ReadByte();
-                if (type == MessageType.DEVICE_CONNECT && authenticate)
-                    Send(type, w => { w.Write(id); w.Write(""); w.Write("{\"status\":1,\"error\":0}"); w.Write(DEVICE_ID); });
-                else if (type == MessageType.DEVICE_MUX && reader.ReadInt32() == 1)
-                    Send(type, w => { w.Write(id); w.Write(1); w.Write(config ?? "{\"cDiff\":[]}"); config = null; });
-                else if (type == MessageType.COOK_DATA)
-                    Send(type, w => { w.Write(id); w.Write(cookReply); w.Write(""); w.Write(""); });
-                frames.Add((type, body));
-            }
-        }
-        catch (IOException)
-        {
-            // The agent hung up.
-        }
-    }
-
-    public void Send(int type, Action<DratavoStreamWriter> payload)
-    {
-        var body = new MemoryStream();
-        using (var writer = new DratavoStreamWriter(body)) payload(writer);
-        lock (frames)
-        {
-            stream!.Write(BitConverter.GetBytes((int)body.Length + 4));
-            stream.Write(BitConverter.GetBytes(type));
-            stream.Write(body.ToArray());
-        }
-    }
-
-    /// <summary>
-    /// The payload, after its id, of the next frame of that type; frames of other types before it
-    /// are dropped.
-    /// </summary>
-    public DratavoStreamReader? Take(int type, int timeoutMillis = 10000)
-    {
-        while (frames.TryTake(out var frame, timeoutMillis))
-        {
-            if (frame.type == type) return new DratavoStreamReader(new MemoryStream(frame.body, 1, frame.body.Length - 1));
-        }
-        return null;
-    }
-
-    public static void Wait(Func<bool> condition)
-    {
-        var deadline = DateTime.UtcNow.AddSeconds(10);
-        while (!condition())
-        {
-            if (DateTime.UtcNow > deadline) throw new TimeoutException();
-            Thread.Sleep(20);
-        }
+        return DbUtil.GetCollectorLastRun();
     }
 
     public void Dispose()
     {
         controller.Stop();
-        listener.Stop();
-        if (pdbBefore == null) File.Delete(Constant.PATH_PDB_FILE);
-        else File.WriteAllText(Constant.PATH_PDB_FILE, pdbBefore);
+        server.Dispose();
     }
 }
 
@@ -204,8 +87,10 @@ internal sealed class CookedUpload
     public readonly List<(string? package, int type)> events = new();
     public readonly List<(double lat, double lon)> locations = new();
 
-    public CookedUpload(DratavoStreamReader r)
+    public CookedUpload(byte[] frame)
     {
+        // After the frame's length, type and id.
+        var r = new DratavoStreamReader(new MemoryStream(frame, 9, frame.Length - 9));
         r.ReadInt64();
         r.ReadDratavoString();
         r.ReadDratavoString();
@@ -277,8 +162,8 @@ public class CookingTests
             db.BatteryRaws.Insert(new BatteryRaw(end - 15L * 24 * AgentRig.COLLECTOR_PERIOD, 90, 45000, 0, 1));
         rig.controller.ManualCook();
 
-        var upload = new CookedUpload(rig.Take(MessageType.COOK_DATA)!);
-        var device = AgentRig.Device;
+        var upload = rig.server.TakeUpload()!;
+        var device = Device;
         Assert.Equal((end - AgentRig.COOKER_PERIOD, end), (upload.timeStart, upload.timeEnd));
         Assert.Equal(0x1f, upload.flags);
         var battery = device["battery"]!;
@@ -292,14 +177,14 @@ public class CookingTests
         Assert.Contains(upload.events, it => it.package == "system");
         Assert.Equal(((double)device["location"]!["latitude"]!, (double)device["location"]!["longitude"]!), upload.locations.Single());
 
-        AgentRig.Wait(() => DbUtil.GetCookStatus() == CookStatusStrings.SUCCESS);
+        // The agent has handled the answer to the upload once it answers what came after it.
+        rig.server.UntilSync();
+        Assert.Equal(CookStatusStrings.SUCCESS, DbUtil.GetCookStatus());
         Assert.Equal(end, DbUtil.GetCookerLastRun());
         Assert.True(DbUtil.GetLastUploadTime() > 0);
+        Assert.True(int.Parse(Setting(GlobalSettingsKeys.COOKER_LAST_UPLOAD_SIZE)!) > 0);
         using (var db = new XSightDbContext())
-        {
-            Assert.True(int.Parse(db.GlobalSettingsRaws.Get(GlobalSettingsKeys.COOKER_LAST_UPLOAD_SIZE)) > 0);
             Assert.All(db.BatteryRaws.GetAll(), it => Assert.Equal(end, it.time));
-        }
     }
 
     [Fact]
@@ -307,28 +192,29 @@ public class CookingTests
     {
         using var rig = new AgentRig();
         var end = rig.Collect();
-        rig.cookReply = 1;
+        rig.server.cookReply = 1;
         // Ten minutes past the time the next cook was due at the latest.
         DbUtil.SetCookerLastRun(Util.GetCurrentTimeMillis - AgentRig.COOKER_PERIOD - Util.GetMillisFromMin(40));
         XSightService.Managers.EventBus.Post(new CommStatusMsg(true, true));
 
-        Assert.Equal(end, new CookedUpload(rig.Take(MessageType.COOK_DATA)!).timeEnd);
-        Assert.NotNull(rig.Take(MessageType.DEVICE_MUX));
+        Assert.Equal(end, rig.server.TakeUpload()!.timeEnd);
+        Assert.NotNull(rig.server.Take<DeviceMuxMsg>());
         Assert.Equal(CookStatusStrings.CAN_COOK, DbUtil.GetCookStatus());
 
         // Past the 15 minutes the agent is not late any more, only absent.
         DbUtil.SetCookerLastRun(Util.GetCurrentTimeMillis - AgentRig.COOKER_PERIOD - Util.GetMillisFromMin(60));
         XSightService.Managers.EventBus.Post(new CommStatusMsg(true, true));
-        Assert.Null(rig.Take(MessageType.COOK_DATA, 300));
+        Assert.DoesNotContain(rig.server.UntilSync(), it => it is CookedDataMsg);
     }
 
     [Fact]
     public void ScheduledCookFallsInTheDeliveryWindow()
     {
-        using var rig = new AgentRig();
+        // The window of the whole time next when the rig started, or of the one after if it passed.
         var nextWhole = Util.GetNextWholeTime(AgentRig.COOKER_PERIOD);
-        var next = long.Parse(AgentRig.NextCookTime()!);
-        Assert.InRange(next, nextWhole, nextWhole + Util.GetMillisFromMin(30) - 1);
+        using var rig = new AgentRig();
+        var next = long.Parse(Setting(GlobalSettingsKeys.NEXT_COOKER_TIME)!);
+        Assert.InRange(next, nextWhole, Util.GetNextWholeTime(AgentRig.COOKER_PERIOD) + Util.GetMillisFromMin(30) - 1);
     }
 
     [Fact]
@@ -345,30 +231,31 @@ public class CookingTests
         Assert.StartsWith(CookStatusStrings.DATA_UNAVAILABLE_TO_COOK, Cook(rig));
         rig.Collect();
         Cook(rig);
-        Assert.NotNull(rig.Take(MessageType.COOK_DATA));
-        AgentRig.Wait(() => DbUtil.GetCookStatus() == CookStatusStrings.SUCCESS);
+        Assert.NotNull(rig.server.Take<CookedDataMsg>());
+        rig.server.UntilSync();
+        Assert.Equal(CookStatusStrings.SUCCESS, DbUtil.GetCookStatus());
         Assert.Equal(CookStatusStrings.DATA_ALREADY_SENT, Cook(rig));
 
         // On cellular alone, with the profile allowing Wi-Fi only.
         rig.Collect();
         DbUtil.SetCookerLastRun(0);
-        AgentRig.EditDevice(it => it["network"]!["profiles"]![0]!["connected"] = false);
+        EditDevice(it => it["network"]!["profiles"]![0]!["connected"] = false);
         try
         {
-            AgentRig.Wait(() => !Util.GetConnectionStatus().isWifi);
+            Wait(() => !Util.GetConnectionStatus().isWifi);
             Assert.Equal(CookStatusStrings.CELLULAR_OR_ROAMING_CONNECTION, Cook(rig));
             rig.ApplyConfig(AgentRig.Config("2", ("uploadCellular", "true")));
             Cook(rig);
-            Assert.NotNull(rig.Take(MessageType.COOK_DATA));
+            Assert.NotNull(rig.server.Take<CookedDataMsg>());
         }
         finally
         {
-            AgentRig.EditDevice(it => it["network"]!["profiles"]![0]!["connected"] = true);
-            AgentRig.Wait(() => Util.GetConnectionStatus().isWifi);
+            EditDevice(it => it["network"]!["profiles"]![0]!["connected"] = true);
+            Wait(() => Util.GetConnectionStatus().isWifi);
         }
 
         rig.controller.messenger!.Disconnect();
-        AgentRig.Wait(() => !rig.controller.messenger.IsConnected());
+        Wait(() => !rig.controller.messenger.IsConnected());
         Assert.Equal(CookStatusStrings.NO_CONNECTION, Cook(rig));
         var messenger = rig.controller.messenger;
         rig.controller.messenger = null;

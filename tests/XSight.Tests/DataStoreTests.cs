@@ -86,8 +86,7 @@ public class DataStoreTests
             Log.W("Test", "shown warning line");
             Log.CloseAndFlush();
 
-            using (var db = new XSightDbContext())
-                Assert.Equal("Warning", db.GlobalSettingsRaws.Get(GlobalSettingsKeys.LOG_LEVEL));
+            Assert.Equal("Warning", Setting(GlobalSettingsKeys.LOG_LEVEL));
             var text = File.ReadAllText(Directory.GetFiles(folder).Single());
             Assert.Contains("Test: shown warning line", text);
             Assert.DoesNotContain("hidden debug line", text);

@@ -6,8 +6,6 @@ namespace XSight.Tests;
 
 public class IpcTests
 {
-    private static readonly TimeSpan TIMEOUT = TimeSpan.FromSeconds(10);
-
     [Fact]
     public async Task PipeServerAndClientExchangeMessagesAndServerAcceptsNextClient()
     {

@@ -1,5 +1,4 @@
 using System.Collections.Concurrent;
-using DataStore.Utils;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using XSightService.Controllers;
@@ -49,10 +48,13 @@ public class LiveViewTests : IDisposable
         public void Send(DeviceMuxMsg deviceMuxMsg) => sent.Add(JObject.Parse(deviceMuxMsg.payload));
         public void StopAll() => controller.StopLvSessions();
 
-        public JObject Next(string mode)
+        /// <summary>
+        /// The next feed of that mode (others before it are dropped), or of any mode when null.
+        /// </summary>
+        public JObject Next(string? mode)
         {
             while (sent.TryTake(out var feed, 5000))
-                if ((string?)feed["mode"] == mode) return feed;
+                if (mode == null || (string?)feed["mode"] == mode) return feed;
             throw new TimeoutException(mode);
         }
     }
@@ -108,11 +110,10 @@ public class LiveViewTests : IDisposable
         Assert.Equal("paused", feeds.GetSession(1).GetViewStatus());
 
         File.WriteAllText(file, """{"a":43}""");
-        Thread.Sleep(2500);
-        Assert.DoesNotContain(feeds.sent, feed => (int?)Values(feed, 40)?[0]["v"] == 43);
-
         Run("""{"typ":"Resume","sId":1,"state":"live"}""");
-        Assert.Equal(43, (int)Values(feeds.Next("resp"), 40)![0]["v"]!);
+        JObject feed;
+        while ((string?)(feed = feeds.Next(null))["mode"] != "resp") Assert.NotEqual(43, (int?)Values(feed, 40)?[0]["v"]);
+        Assert.Equal(43, (int)Values(feed, 40)![0]["v"]!);
     }
 
     [Fact]
@@ -201,9 +202,8 @@ public class LiveViewTests : IDisposable
     [Fact]
     public void SessionsAreListedAndStopOnDisconnectAndOnSleep()
     {
-        DatabaseUtils.MigrateXSightDatabase();
-        var controller = new XSightController();
-        controller.Start();
+        using var server = new XasServer();
+        var controller = server.StartAgent();
         try
         {
             void StartSession() => new DeviceMuxMsg { messageType = DeviceMuxMsg.LV_MSG_TYPE, payload = Start(2, Topic(40, "a")) }.Process();

@@ -41,11 +41,11 @@ public class ServiceStartTests : IDisposable
     {
         var app = new PipeClient(pipeName);
         app.MessageReceived += (_, e) => replies.Add(e.message);
-        await app.StartOrConnect().WaitAsync(XasServer.TIMEOUT);
+        await app.StartOrConnect().WaitAsync(TIMEOUT);
         return app;
     }
 
-    private string Next() => replies.Take(new CancellationTokenSource(XasServer.TIMEOUT).Token);
+    private string Next() => replies.Take(new CancellationTokenSource(TIMEOUT).Token);
 
     /// <summary>
     /// The first message after the command that starts as its reply does; status pushes may come
@@ -65,27 +65,31 @@ public class ServiceStartTests : IDisposable
     {
         DatabaseUtils.MigrateXSightDatabase();
         Log.Init(Constant.PATH_LOG_SERVICE);
+        // Only what this run logs counts: earlier runs' logs share the folder.
+        var logged = Directory.GetFiles(Directory.CreateDirectory(Constant.PATH_LOG).FullName).ToDictionary(path => path, path => new FileInfo(path).Length);
         using var server = new XasServer();
         server.configReplies.Enqueue(XasServer.SampleConfig());
         server.Enrol();
         var controller = new XSightController();
         using var service = new XSightService.XSightService(controller);
-        await service.StartAsync(CancellationToken.None);
+        server.HoldingSyncs(() => service.StartAsync(CancellationToken.None).Wait());
         using var app = await ConnectApp(IpcStrings.XSIGHT_UI_APP_PIPE);
 
         Assert.StartsWith(STATUS, Next());
-        Assert.Equal(XasServer.DEVICE_ID, server.Take<DeviceConnectMsg>()!.deviceId);
+        Assert.Equal(DEVICE_ID, server.Take<DeviceConnectMsg>()!.deviceId);
         Assert.NotNull(server.Take<DeviceMuxMsg>());
-        XasServer.Wait(() => controller.runningCollectors.Count > 0);
+        // The agent has applied the sync's reply once it answers what came after it.
+        server.UntilSync();
+        Wait(() => controller.runningCollectors.Count > 0);
         Assert.True(File.Exists(Constant.DATABASE_PATH));
         Assert.Contains(Directory.GetFiles(Constant.PATH_LOG), path =>
         {
-            using var log = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite));
-            return log.ReadToEnd().Contains("agent authentication success");
+            using var log = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite) { Position = logged.GetValueOrDefault(path) };
+            return new StreamReader(log).ReadToEnd().Contains("agent authentication success");
         });
 
         var status = JsonConvert.DeserializeObject<AgentStatusMsg>(Ask(app, IpcStrings.AGENT_STATUS_REQUEST_MSG, STATUS))!;
-        Assert.Equal((XasServer.DEVICE_ID, "Sample profile", server.Address), (status.deviceId, status.xsightProfileName, status.xsightConnectedServer));
+        Assert.Equal((DEVICE_ID, "Sample profile", server.Address), (status.deviceId, status.xsightProfileName, status.xsightConnectedServer));
         Assert.NotEmpty(status.activeCollectors);
         Assert.Equal("{\"sessionsDetails\":[]}", Ask(app, IpcStrings.LIVE_VIEW_MSG, "{\"sessionsDetails\""));
         Assert.NotNull(Ask(app, IpcStrings.XTSOCKET_MSG, "{\"batteryDetails\":["));
@@ -93,12 +97,12 @@ public class ServiceStartTests : IDisposable
         // A level is stored for the app; the command without one is ignored and the pipe stays up.
         app.Send(IpcStrings.SET_LOG_LEVEL);
         app.Send(IpcStrings.SET_LOG_LEVEL + " Warning");
-        XasServer.Wait(() => XasServer.Setting(GlobalSettingsKeys.LOG_LEVEL) == "Warning");
+        Wait(() => Setting(GlobalSettingsKeys.LOG_LEVEL) == "Warning");
         app.Send(IpcStrings.SET_LOG_LEVEL + " Debug");
-        XasServer.Wait(() => XasServer.Setting(GlobalSettingsKeys.LOG_LEVEL) == "Debug");
+        Wait(() => Setting(GlobalSettingsKeys.LOG_LEVEL) == "Debug");
 
         app.Send(IpcStrings.COOK_AND_SEND_MSG);
-        XasServer.Wait(() => DbUtil.GetCookStatus() != "");
+        Wait(() => DbUtil.GetCookStatus() != "");
         // Check-in asks only while a network is up.
         app.Send(IpcStrings.CHECKIN_MSG);
         Assert.Equal(NetworkInterface.GetIsNetworkAvailable(), server.Take<DeviceMuxMsg>(1000) != null);
@@ -107,37 +111,34 @@ public class ServiceStartTests : IDisposable
         while (replies.TryTake(out _)) { }
         server.link!.Close();
         Assert.StartsWith(STATUS, Next());
-        XasServer.Wait(() => !controller.messenger!.IsConnected());
+        Wait(() => !controller.messenger!.IsConnected());
         app.Send(IpcStrings.CONNECT_MSG);
         Assert.NotNull(server.Take<DeviceConnectMsg>());
 
         // Sleep records the device inactive; resuming makes a fresh link.
         SetPower("asleep");
-        XasServer.Wait(() =>
+        try
         {
-            using var db = new XSightDbContext();
-            return db.ForegroundApplicationRaws.Any(it => it.appId == "inactive");
-        });
-        SetPower("awake");
+            Wait(() =>
+            {
+                using var db = new XSightDbContext();
+                return db.ForegroundApplicationRaws.Any(it => it.appId == "inactive");
+            });
+        }
+        finally
+        {
+            SetPower("awake");
+        }
         Assert.NotNull(server.Take<DeviceConnectMsg>());
 
         // A changed pdb.ini restarts the controller with its values; without one it stops.
         server.WritePdb("token-2");
         Assert.Equal("token-2", (string?)XasServer.Json(server.Take<DeviceConnectMsg>())["token"]);
         File.Delete(Constant.PATH_PDB_FILE);
-        XasServer.Wait(() => !controller.messenger!.IsConnected() && controller.GetAgentStatusMsg().deviceId == "");
+        Wait(() => !controller.messenger!.IsConnected() && controller.GetAgentStatusMsg().deviceId == "");
     }
 
-    /// <summary>
-    /// The power state of the device file the stand-ins read (a copy the tests may edit).
-    /// </summary>
-    private static void SetPower(string state)
-    {
-        var file = Environment.GetEnvironmentVariable("XSIGHT_DEVICE_FILE")!;
-        var device = JObject.Parse(File.ReadAllText(file));
-        device["power"] = new JObject { ["state"] = state };
-        File.WriteAllText(file, device.ToString());
-    }
+    private static void SetPower(string state) => EditDevice(it => it["power"] = new JObject { ["state"] = state });
 
     [Fact]
     public async Task NotifyIconPipeStartsFeedsAndStopsForegroundCollection()
@@ -150,7 +151,7 @@ public class ServiceStartTests : IDisposable
         Assert.Equal(IpcStrings.FOREGROUND_COLLECTION_START, Next());
 
         app.Send(JsonConvert.SerializeObject(new PorcessIdRaw { processId = Environment.ProcessId, time = 1000 }));
-        XasServer.Wait(() =>
+        Wait(() =>
         {
             collector.Collect(new TimePeriod(0, 2000));
             using var db = new XSightDbContext();

@@ -2,7 +2,6 @@ using DataStore;
 using DataStore.CollectorRaws;
 using DataStore.GlobalSettingsRaws;
 using DataStore.Utils;
-using Dratavo.Comm.Protocol;
 using Newtonsoft.Json.Linq;
 using XSightService.Cookers;
 using XSightService.Messengers.Messages;
@@ -17,23 +16,17 @@ public class SmartBatteryTests
     public void DiscoveredSocketIsReportedAndTheServersConfigStoredAndApplied()
     {
         using var rig = new AgentRig();
-        var socket = AgentRig.Device["smartBatterySockets"]![0]!;
-        var info = rig.Take(MessageType.SMART_INFO)!;
-        Assert.Equal((AgentRig.DEVICE_ID, 0, (string)socket["progId"]!), (info.ReadDratavoString(), info.ReadInt32(), info.ReadDratavoString()));
-        info.ReadInt64();
+        var socket = Device["smartBatterySockets"]![0]!;
+        var info = rig.server.Take<SmartInfoMsg>()!;
+        Assert.Equal((DEVICE_ID, 0, (string)socket["progId"]!), (info.deviceId, info.offset, info.packageName));
         var batteries = socket["btyInfo"]!.Select(it => (string)it["id"]!).ToList();
-        Assert.Equal(batteries, JArray.Parse(info.ReadDratavoString()!).Select(it => (string)it["id"]!));
-        using (var db = new XSightDbContext())
-            Assert.Equal(batteries[0], db.GlobalSettingsRaws.Get(GlobalSettingsKeys.BATTERY_ID));
+        Assert.Equal(batteries, JArray.Parse(info.inputJson).Select(it => (string)it["id"]!));
+        Assert.Equal(batteries[0], Setting(GlobalSettingsKeys.BATTERY_ID));
         Assert.All(rig.controller.GetXtSocketMsg().batteryDetails, it => Assert.False(it.isAuthenticated));
 
         const string config = "{\"pollInterval\":30}";
-        rig.Send(MessageType.SMART_INFO, w =>
-        {
-            w.Write((byte)1); w.Write(AgentRig.DEVICE_ID); w.Write(0); w.Write((string)socket["progId"]!);
-            w.Write(0L); w.Write(""); w.Write(0L); w.Write(config);
-        });
-        AgentRig.Wait(() => DbUtil.GetSocketConfig() == config);
+        rig.server.link!.Send(new SmartInfoMsg { id = 1, deviceId = DEVICE_ID, packageName = (string)socket["progId"]!, outputJson = config });
+        Wait(() => DbUtil.GetSocketConfig() == config);
         var details = rig.controller.GetXtSocketMsg().batteryDetails;
         Assert.Equal(socket["btyInfo"]!.Select(it => ((string)it["id"]!, (int)it["curChrg"]!, true)),
             details.Select(it => (it.id, it.currCharge, it.isAuthenticated)));

@@ -1,7 +1,6 @@
 using DataStore;
 using DataStore.CollectorRaws;
 using DataStore.Utils;
-using Dratavo.Comm.Protocol;
 using XSightService.Configuration.Models;
 using XSightService.Managers;
 using XSightService.Messengers.Messages;
@@ -23,20 +22,19 @@ public class WatchlistTests
             db.RamUsageRaws.Insert(new RamUsageRaw(end, 100, 10));
         EventBus.Post(new CollectionMsg(end));
         Assert.False(DbUtil.IsFirstWatchlistCheck());
-        Assert.Null(rig.Take(MessageType.WATCHLIST_NOTICE, 300));
+        Assert.DoesNotContain(rig.server.UntilSync(), it => it is WatchlistNoticeMsg);
 
         EventBus.Post(new CollectionMsg(end));
-        var notice = rig.Take(MessageType.WATCHLIST_NOTICE)!;
-        Assert.Equal((AgentRig.DEVICE_ID, 0x2, 0, 90), (notice.ReadDratavoString(), notice.ReadInt32(), notice.ReadInt32(), notice.ReadInt32()));
+        var notice = rig.server.Take<WatchlistNoticeMsg>()!;
+        Assert.Equal((DEVICE_ID, 0x2, 0, 90), (notice.deviceId, notice.flags, notice.batteryDischargeRate, notice.memoryUsage));
         EventBus.Post(new CollectionMsg(end));
-        Assert.Null(rig.Take(MessageType.WATCHLIST_NOTICE, 300));
+        Assert.DoesNotContain(rig.server.UntilSync(), it => it is WatchlistNoticeMsg);
 
         using (var db = new XSightDbContext())
             db.BatteryRaws.Insert(new[] { new BatteryRaw(end - 60000, 80, 1, 0, 1), new BatteryRaw(end, 60, 1, 0, 1) });
         EventBus.Post(new CollectionMsg(end));
-        notice = rig.Take(MessageType.WATCHLIST_NOTICE)!;
-        notice.ReadDratavoString();
-        Assert.Equal((0x3, 20), (notice.ReadInt32(), notice.ReadInt32()));
+        notice = rig.server.Take<WatchlistNoticeMsg>()!;
+        Assert.Equal((0x3, 20), (notice.flags, notice.batteryDischargeRate));
         Assert.Equal(3, DbUtil.GetLastWatchlistNotice());
     }
 

@@ -332,7 +332,11 @@ namespace XSightService.LiveView
 
         public void Notify(int topicId, dynamic data)
         {
-            ProcessTopicValue(topicId, data);
+            // Custom sources are collected by parallel tasks, and each notifies here.
+            lock (topicsData)
+            {
+                ProcessTopicValue(topicId, data);
+            }
         }
 
         private bool ContainsTopic(int tId, out TopicIn topicIn)

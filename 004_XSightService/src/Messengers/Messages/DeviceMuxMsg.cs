@@ -41,7 +41,8 @@ public class DeviceMuxMsg : BaseXSightMsg
 
     /// <summary>
     /// A config payload records the sync time and goes to the ConfigSyncMsg receivers; a Live View
-    /// payload is decoded into its LvMessage. A payload that does not decode is logged and dropped.
+    /// payload is decoded into its LvMessage. A payload that fails to decode or to be handled is
+    /// logged and dropped.
     /// </summary>
     public override void Process()
     {
@@ -67,7 +68,7 @@ public class DeviceMuxMsg : BaseXSightMsg
         }
         catch (Exception e)
         {
-            Log.E(TAG, $"cannot decode payload of type {messageType}: {e.Message}");
+            Log.E(TAG, $"cannot process payload of type {messageType}: {e.Message}");
         }
     }
 }
