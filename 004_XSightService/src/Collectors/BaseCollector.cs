@@ -1,3 +1,6 @@
+using DataStore;
+using DataStore.Interfaces;
+using Microsoft.EntityFrameworkCore;
 using XSightService.Utils;
 
 namespace XSightService.Collectors;
@@ -33,4 +36,51 @@ public abstract class BaseCollector
             RamUsageCollector.NAME => new RamUsageCollector(),
             _ => null
         };
+
+    /// <summary>
+    /// Rows reported between collections, held until the collection of their window writes them.
+    /// </summary>
+    protected class PendingRaws<T> where T : class, ITableRaw, ICollectorRaw
+    {
+        private readonly List<T> raws = new();
+        private readonly Func<XSightDbContext, DbSet<T>> table;
+
+        public PendingRaws(Func<XSightDbContext, DbSet<T>> table)
+        {
+            this.table = table;
+        }
+
+        public void Add(T raw)
+        {
+            lock (raws)
+            {
+                raws.Add(raw);
+            }
+        }
+
+        /// <summary>
+        /// Writes and forgets the held rows up to the given time.
+        /// </summary>
+        public void Write(long endTime)
+        {
+            lock (raws)
+            {
+                var toWrite = raws.Where(it => it.time <= endTime).ToList();
+                if (toWrite.Count == 0) return;
+                using var db = new XSightDbContext();
+                table(db).Insert(toWrite);
+                raws.RemoveAll(it => it.time <= endTime);
+            }
+        }
+
+        public void Clear(TimePeriod period)
+        {
+            lock (raws)
+            {
+                raws.RemoveAll(it => it.time > period.startTime && it.time <= period.endTime);
+            }
+            using var db = new XSightDbContext();
+            table(db).DeleteByTime(period.startTime, period.endTime);
+        }
+    }
 }

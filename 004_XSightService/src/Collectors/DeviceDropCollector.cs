@@ -14,7 +14,7 @@ public class DeviceDropCollector : BaseCollector
 {
     private const string TAG = nameof(DeviceDropCollector);
     public const string NAME = "device_drop_collector";
-    private readonly List<DeviceDropRaw> pendingRaws = new();
+    private readonly PendingRaws<DeviceDropRaw> pendingRaws = new(db => db.DeviceDropRaws);
 
     public override string GetName()
     {
@@ -30,46 +30,23 @@ public class DeviceDropCollector : BaseCollector
     private void OnDeviceDrop(object? sender, DeviceDropRaw deviceDropRaw)
     {
         Log.D(TAG, "device drop at " + deviceDropRaw.time);
-        lock (pendingRaws)
-        {
-            pendingRaws.Add(new DeviceDropRaw(deviceDropRaw.time));
-        }
+        pendingRaws.Add(new DeviceDropRaw(deviceDropRaw.time));
     }
 
     public override void Collect(TimePeriod period)
     {
-        lock (pendingRaws)
-        {
-            WritePending(period.endTime);
-        }
-    }
-
-    private void WritePending(long endTime)
-    {
-        var toWrite = pendingRaws.Where(it => it.time <= endTime).ToList();
-        if (toWrite.Count == 0) return;
-        using var db = new XSightDbContext();
-        db.DeviceDropRaws.Insert(toWrite);
-        pendingRaws.RemoveAll(it => it.time <= endTime);
+        pendingRaws.Write(period.endTime);
     }
 
     public override void Clear(TimePeriod period)
     {
-        lock (pendingRaws)
-        {
-            pendingRaws.RemoveAll(it => it.time > period.startTime && it.time <= period.endTime);
-        }
-        using var db = new XSightDbContext();
-        db.DeviceDropRaws.DeleteByTime(period.startTime, period.endTime);
+        pendingRaws.Clear(period);
     }
 
     public override void Stop()
     {
         Log.D(TAG, "Stop");
         DeviceDropReportReceiver.instance.StopReceiver(OnDeviceDrop);
-        lock (pendingRaws)
-        {
-            WritePending(long.MaxValue);
-        }
+        pendingRaws.Write(long.MaxValue);
     }
 }

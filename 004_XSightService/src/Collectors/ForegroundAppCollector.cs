@@ -16,7 +16,7 @@ public class ForegroundAppCollector : BaseCollector
 {
     private const string TAG = nameof(ForegroundAppCollector);
     public const string NAME = "foreground_app_collector";
-    private readonly List<ForegroundApplicationRaw> pendingRaws = new();
+    private readonly PendingRaws<ForegroundApplicationRaw> pendingRaws = new(db => db.ForegroundApplicationRaws);
 
     public override string GetName()
     {
@@ -36,10 +36,7 @@ public class ForegroundAppCollector : BaseCollector
         if (appId == null) return;
         // The app's own time is used when it sent one.
         var time = porcessIdRaw.time > 0 ? porcessIdRaw.time : Util.GetCurrentTimeMillis;
-        lock (pendingRaws)
-        {
-            pendingRaws.Add(new ForegroundApplicationRaw(time, appId));
-        }
+        pendingRaws.Add(new ForegroundApplicationRaw(time, appId));
     }
 
     /// <summary>
@@ -61,29 +58,12 @@ public class ForegroundAppCollector : BaseCollector
 
     public override void Collect(TimePeriod period)
     {
-        lock (pendingRaws)
-        {
-            WritePending(period.endTime);
-        }
-    }
-
-    private void WritePending(long endTime)
-    {
-        var toWrite = pendingRaws.Where(it => it.time <= endTime).ToList();
-        if (toWrite.Count == 0) return;
-        using var db = new XSightDbContext();
-        db.ForegroundApplicationRaws.Insert(toWrite);
-        pendingRaws.RemoveAll(it => it.time <= endTime);
+        pendingRaws.Write(period.endTime);
     }
 
     public override void Clear(TimePeriod period)
     {
-        lock (pendingRaws)
-        {
-            pendingRaws.RemoveAll(it => it.time > period.startTime && it.time <= period.endTime);
-        }
-        using var db = new XSightDbContext();
-        db.ForegroundApplicationRaws.DeleteByTime(period.startTime, period.endTime);
+        pendingRaws.Clear(period);
     }
 
     public override void Stop()
@@ -91,9 +71,6 @@ public class ForegroundAppCollector : BaseCollector
         Log.D(TAG, "Stop");
         NotifyAppController.instance.onNewForegroundApp -= OnNewForegroundApp;
         NotifyAppController.instance.Stop();
-        lock (pendingRaws)
-        {
-            WritePending(long.MaxValue);
-        }
+        pendingRaws.Write(long.MaxValue);
     }
 }

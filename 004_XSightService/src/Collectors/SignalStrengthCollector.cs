@@ -18,7 +18,8 @@ public class SignalStrengthCollector : BaseCollector
     public const string NAME = "signal_strength_collector";
     private readonly NetworkManager networkManager = new();
     private readonly NetworkChangeLogger networkChangeLogger = new();
-    private readonly List<SignalStrengthRaw> pendingRaws = new();
+    private readonly PendingRaws<SignalStrengthRaw> pendingRaws = new(db => db.SignalStrengthRaws);
+    private long lastChangeTime;
 
     public override string GetName()
     {
@@ -35,12 +36,10 @@ public class SignalStrengthCollector : BaseCollector
 
     private void OnSignalStrengthChanged(object sender, SignalStrengthEventArgs args)
     {
-        lock (pendingRaws)
-        {
-            // A Wi-Fi and a cellular change in one poll carry the same snapshot, which is kept once.
-            if (pendingRaws.Count > 0 && pendingRaws[^1].time == args.SignalStrengthRaw.time) return;
-            pendingRaws.Add(CopyOf(args.SignalStrengthRaw, args.SignalStrengthRaw.time));
-        }
+        // A Wi-Fi and a cellular change in one poll carry the same snapshot, which is kept once.
+        if (args.SignalStrengthRaw.time == lastChangeTime) return;
+        lastChangeTime = args.SignalStrengthRaw.time;
+        pendingRaws.Add(CopyOf(args.SignalStrengthRaw, args.SignalStrengthRaw.time));
     }
 
     public override void Collect(TimePeriod period)
@@ -55,23 +54,8 @@ public class SignalStrengthCollector : BaseCollector
         {
             Log.E(TAG, "signal snapshot failed: " + e.Message);
         }
-        lock (pendingRaws)
-        {
-            if (snapshot != null) pendingRaws.Add(CopyOf(snapshot, period.endTime));
-            WritePending(period.endTime);
-        }
-    }
-
-    /// <summary>
-    /// Writes and forgets the kept rows up to the given time.
-    /// </summary>
-    private void WritePending(long endTime)
-    {
-        var toWrite = pendingRaws.Where(it => it.time <= endTime).ToList();
-        if (toWrite.Count == 0) return;
-        using var db = new XSightDbContext();
-        db.SignalStrengthRaws.Insert(toWrite);
-        pendingRaws.RemoveAll(it => it.time <= endTime);
+        if (snapshot != null) pendingRaws.Add(CopyOf(snapshot, period.endTime));
+        pendingRaws.Write(period.endTime);
     }
 
     /// <summary>
@@ -94,12 +78,7 @@ public class SignalStrengthCollector : BaseCollector
 
     public override void Clear(TimePeriod period)
     {
-        lock (pendingRaws)
-        {
-            pendingRaws.RemoveAll(it => it.time > period.startTime && it.time <= period.endTime);
-        }
-        using var db = new XSightDbContext();
-        db.SignalStrengthRaws.DeleteByTime(period.startTime, period.endTime);
+        pendingRaws.Clear(period);
     }
 
     public override void Stop()
@@ -108,9 +87,6 @@ public class SignalStrengthCollector : BaseCollector
         networkManager.SignalStrengthChanged -= OnSignalStrengthChanged;
         networkManager.Stop();
         networkChangeLogger.Stop();
-        lock (pendingRaws)
-        {
-            WritePending(long.MaxValue);
-        }
+        pendingRaws.Write(long.MaxValue);
     }
 }
