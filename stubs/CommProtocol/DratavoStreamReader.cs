@@ -12,11 +12,6 @@ public class DratavoStreamReader : BinaryReader
     {
     }
 
-    public override string ReadString()
-    {
-        return ReadDratavoString()!;
-    }
-
     public string? ReadDratavoString()
     {
         var length = ReadInt32();

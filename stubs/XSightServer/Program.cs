@@ -80,7 +80,9 @@ void OnReceived(object? sender, Message message)
         case DeviceConnectMsg connect:
             PrintReceived(connect);
             lock (links) links[link] = connect.deviceId;
-            var authReply = new JObject { ["status"] = 1, ["error"] = 0, ["devInfoInserted"] = true };
+            var request = JObject.Parse(connect.jsonString ?? "{}");
+            var accepted = (string?)request["token"] == (string?)ReadConfig()["token"];
+            var authReply = new JObject { ["status"] = 1, ["error"] = accepted ? 0 : 401, ["devInfoInserted"] = accepted && (bool?)request["hasDevInfo"] == true };
             Send(link, new DeviceConnectMsg { id = connect.id, serverUrl = connect.serverUrl, deviceId = connect.deviceId, jsonString = authReply.ToString(Formatting.None) });
             return;
         case DeviceInfoMsg info:

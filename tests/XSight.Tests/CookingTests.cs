@@ -185,6 +185,14 @@ public class CookingTests
         Assert.True(int.Parse(Setting(GlobalSettingsKeys.COOKER_LAST_UPLOAD_SIZE)!) > 0);
         using (var db = new XSightDbContext())
             Assert.All(db.BatteryRaws.GetAll(), it => Assert.Equal(end, it.time));
+
+        // A later cook with no app changes keeps the apps' storage baselines.
+        DbUtil.SetCookerLastRun(end - AgentRig.COLLECTOR_PERIOD);
+        rig.controller.ManualCook();
+        Assert.Empty(rig.server.TakeUpload()!.events);
+        rig.server.UntilSync();
+        using (var db = new XSightDbContext())
+            Assert.NotEmpty(db.LastAppStorageRaws.GetAll());
     }
 
     [Fact]
@@ -227,7 +235,9 @@ public class CookingTests
         }
 
         using var rig = new AgentRig();
-        // Nothing collected yet.
+        // Nothing collected since the start, even once the first collection time has passed.
+        Assert.StartsWith(CookStatusStrings.DATA_UNAVAILABLE_TO_COOK, Cook(rig));
+        DbUtil.SetCollectorLastRun(Util.GetPassedWholeTime(AgentRig.COLLECTOR_PERIOD));
         Assert.StartsWith(CookStatusStrings.DATA_UNAVAILABLE_TO_COOK, Cook(rig));
         rig.Collect();
         Cook(rig);

@@ -234,11 +234,14 @@ public class LiveViewTests : IDisposable
                      (1, 10), (1, 90), (5, "a"), (5, "a"), (5, "b"), (40, new LvError(5))
                  })
             session.Notify(topic, value);
+        // A reading a few ms short of the frequency after the last one is due.
+        session.GetPrevValues()[1] = new Result(10) { CollectTime = Util.GetCurrentTimeMillis - 59990 };
+        session.Notify(1, 90);
 
         var data = session.GetTopicsData();
         Assert.Equal(new object?[] { 70L, 76L, null }, data[7].Select(r => r.Value == null ? null : (object)Convert.ToInt64(r.Value)));
         Assert.Equal(2, data[7].Last().Error);
-        Assert.Equal(new object[] { 10 }, data[1].Select(r => r.Value));
+        Assert.Equal(new object[] { 10, 90 }, data[1].Select(r => r.Value));
         Assert.Equal(new object[] { "a", "b" }, data[5].Select(r => r.Value));
         Assert.Null(data[40].Single().Error);
     }

@@ -89,13 +89,16 @@ public class ServiceStartTests : IDisposable
         });
 
         var status = JsonConvert.DeserializeObject<AgentStatusMsg>(Ask(app, IpcStrings.AGENT_STATUS_REQUEST_MSG, STATUS))!;
-        Assert.Equal((DEVICE_ID, "Sample profile", server.Address), (status.deviceId, status.xsightProfileName, status.xsightConnectedServer));
+        Assert.Equal((DEVICE_ID, "Sample profile", server.Address, Environment.OSVersion.Version.ToString()),
+            (status.deviceId, status.xsightProfileName, status.xsightConnectedServer, status.osVersion));
         Assert.NotEmpty(status.activeCollectors);
         Assert.Equal("{\"sessionsDetails\":[]}", Ask(app, IpcStrings.LIVE_VIEW_MSG, "{\"sessionsDetails\""));
         Assert.NotNull(Ask(app, IpcStrings.XTSOCKET_MSG, "{\"batteryDetails\":["));
 
-        // A level is stored for the app; the command without one is ignored and the pipe stays up.
+        // A level is stored for the app; the command without one or with a name that isn't a level
+        // is ignored and the pipe stays up.
         app.Send(IpcStrings.SET_LOG_LEVEL);
+        app.Send(IpcStrings.SET_LOG_LEVEL + " Bogus");
         app.Send(IpcStrings.SET_LOG_LEVEL + " Warning");
         Wait(() => Setting(GlobalSettingsKeys.LOG_LEVEL) == "Warning");
         app.Send(IpcStrings.SET_LOG_LEVEL + " Debug");

@@ -32,7 +32,9 @@ public static class Log
 
     public static void SetLogLevel(string level)
     {
-        levelSwitch.MinimumLevel = Enum.Parse<LogEventLevel>(level, true);
+        // A name that isn't a level is ignored.
+        if (!Enum.TryParse(level, true, out LogEventLevel logLevel)) return;
+        levelSwitch.MinimumLevel = logLevel;
 
         using var db = new XSightDbContext();
         db.GlobalSettingsRaws.Put(GlobalSettingsKeys.LOG_LEVEL, levelSwitch.MinimumLevel.ToString());

@@ -83,6 +83,7 @@ namespace XSightUI.IpcMessenger
             catch (Exception e)
             {
                 Log.E(TAG, "Pipe connect failed: " + e.Message);
+                SetConnected(false);
                 Reconnect(client);
             }
         }

@@ -217,6 +217,7 @@ public abstract class BaseController : IReceiver
         messengerController.Stop();
         TimeScheduler.instance.RemoveAllTask();
         collectorController.Stop();
+        cookerController.Stop();
         ConfigManagerFactory.Dispose();
         SetDefaultValue();
         UnregisterReceivers();
@@ -304,6 +305,7 @@ public abstract class BaseController : IReceiver
 
     public void OnCollectionReceive(CollectionMsg msg)
     {
+        cookerController.OnCollection();
         CheckWatchlist(msg.endTime);
         Utils.DeviceDropUtils.DeviceDropReportReceiver.instance.ReInit();
     }

@@ -22,6 +22,8 @@ public class CookerController
 {
     private const string TAG = nameof(CookerController);
     private readonly BaseController baseController;
+    // Until a collection after the start has run, the window holds nothing this run collected.
+    private bool hasCollected;
 
     public CookerController(BaseController baseController)
     {
@@ -68,6 +70,10 @@ public class CookerController
         Log.D(TAG, "next cook will be at: " + Util.GetFormattedDateString(nextCookTime));
     }
 
+    public void OnCollection() => hasCollected = true;
+
+    public void Stop() => hasCollected = false;
+
     public void OnSuccess()
     {
         lock (baseController.runningCookers)
@@ -105,9 +111,9 @@ public class CookerController
         var cookerLastRun = DbUtil.GetCookerLastRun();
         // Before the first successful cook, the window is one cooker period long.
         var startTime = cookerLastRun != 0 ? cookerLastRun : endTime - baseController.cookerPeriod;
-        if (cookStatus == CookStatusStrings.CAN_COOK && (endTime <= startTime || endTime > Util.GetCurrentTimeMillis))
+        if (cookStatus == CookStatusStrings.CAN_COOK && (!hasCollected || endTime <= startTime || endTime > Util.GetCurrentTimeMillis))
         {
-            cookStatus = isManual && cookerLastRun != 0
+            cookStatus = isManual && cookerLastRun != 0 && hasCollected
                 ? CookStatusStrings.DATA_ALREADY_SENT
                 : CookStatusStrings.DATA_UNAVAILABLE_TO_COOK + ": " +
                   Util.GetFormattedDateString(Util.GetNextWholeTime(baseController.collectorPeriod));

@@ -114,6 +114,7 @@ namespace XSightService.Controllers
             }
 
             agentStatusMsg.agentVersion = Util.GetXSightVersionString();
+            agentStatusMsg.osVersion = Environment.OSVersion.Version.ToString();
             agentStatusMsg.batteryCapacity = Util.GetBatteryRatedCapacity(1);
             agentStatusMsg.xsightProfileName = agentConfig?.profileName ?? "";
             agentStatusMsg.collectorPeriod = collectorPeriod.ToString();

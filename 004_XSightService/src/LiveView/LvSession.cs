@@ -395,8 +395,8 @@ namespace XSightService.LiveView
 
         private bool IsTimeToPushData(TopicIn topic, Result prevValue)
         {
-            // Integer division truncates: 2,999 ms is 2 s, so a Frequency of 3 is not yet due.
-            var timeInSecs = (int)(Util.GetCurrentTimeMillis - prevValue.CollectTime) / 1000;
+            // Rounded to whole seconds: a tick a few ms under Frequency s after the last push is due.
+            var timeInSecs = (int)Math.Round((Util.GetCurrentTimeMillis - prevValue.CollectTime) / 1000.0);
             return timeInSecs >= topic.Frequency;
         }
 

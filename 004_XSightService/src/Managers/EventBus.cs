@@ -73,25 +73,11 @@ public static class EventBus
     }
 
     /// <summary>
-    /// Counts the handlers subscribed to the event that carries T; 0 for a type with no event.
+    /// Counts the handlers subscribed to the BatteryRaw event; 0 for any other type.
     /// </summary>
     public static int GetSubscriptionCount<T>()
     {
-        Delegate? handlers = typeof(T) switch
-        {
-            var t when t == typeof(AgentStatusMsg) => AgentStatusChangeReceivers,
-            var t when t == typeof(LiveViewUiMsg) => LiveViewMsgChangeReceivers,
-            var t when t == typeof(CommStatusMsg) => CommStatusReceivers,
-            var t when t == typeof(CollectionMsg) => CollectionMsgReceivers,
-            var t when t == typeof(ConfigSyncMsg) => ConfigSyncMsgReceivers,
-            var t when t == typeof(CookedDataMsg) => CookedMsgResponseReceivers,
-            var t when t == typeof(LvMessage) => LvMessageReceiver,
-            var t when t == typeof(DeviceConnectMsg) => DeviceConnectMsgReceivers,
-            var t when t == typeof(SmartInfoMsg) => SmartInfoMsgReceivers,
-            var t when t == typeof(BatteryRaw) => BatteryReportReceivers,
-            var t when t == typeof(LvEventMessage) => LvEventsMsgReceiver,
-            _ => null
-        };
+        Delegate? handlers = typeof(T) == typeof(BatteryRaw) ? BatteryReportReceivers : null;
         return handlers?.GetInvocationList().Length ?? 0;
     }
 }

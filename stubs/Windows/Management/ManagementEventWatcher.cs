@@ -84,8 +84,7 @@ public class ManagementEventWatcher : IDisposable
         {
             EventArrived?.Invoke(this, new EventArrivedEventArgs(new ManagementBaseObject(new JObject
             {
-                ["EventType"] = eventType,
-                ["TIME_CREATED"] = (ulong)DateTime.UtcNow.ToFileTimeUtc()
+                ["EventType"] = eventType
             })));
         }
     }

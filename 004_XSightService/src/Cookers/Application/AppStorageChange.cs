@@ -17,12 +17,11 @@ namespace XSightService.Cookers.Application
 
         override public List<AppEvent> Cook(Dictionary<string, long> lastAppStorageMap)
         {
-            // Falls back to persisted storage only when no handler recorded any. This rebinds only
-            // the parameter, so loaded values drive the comparison here but do not reach the
-            // caller's map.
+            // Falls back to persisted storage only when no handler recorded any. The loaded values
+            // go into the caller's map, so they are saved again with the snapshot.
             if (lastAppStorageMap.Count == 0)
             {
-                lastAppStorageMap = AppUtils.GetLastAppStorageRaws();
+                foreach (var (appId, storage) in AppUtils.GetLastAppStorageRaws()) lastAppStorageMap[appId] = storage;
             }
             var installedApps = AppUtils.GetInstalledAppRaws()
                 .Distinct()

@@ -24,7 +24,7 @@ public struct Coordinate {
     }
 
     /// <summary>
-    /// Accepts "latitude,longitude" with latitude in [-90, 90] and longitude in [-180, 180].
+    /// Accepts "latitude,longitude".
     /// </summary>
     public static bool TryParse(string text, out Coordinate coordinate) {
         coordinate = default;
@@ -33,7 +33,6 @@ public struct Coordinate {
         if (parts.Length != 2) return false;
         if (!double.TryParse(parts[0], NumberStyles.Float, CultureInfo.InvariantCulture, out var lat) ||
             !double.TryParse(parts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out var lon)) return false;
-        if (lat < -90 || lat > 90 || lon < -180 || lon > 180) return false;
         coordinate = new Coordinate(lat, lon);
         return true;
     }

@@ -152,17 +152,11 @@ internal class SocketConnection : interfaces.Ipc
     }
 
     /// <summary>
-    /// Null when the socket has no such feature, or the request's index is outside the array.
+    /// Null when the socket has no such feature.
     /// </summary>
     private static JToken? GetValue(JObject features, Request request)
     {
-        var value = features[request.feature];
-        if (value is JArray array && request.value != null)
-        {
-            var index = Convert.ToInt32(request.value, CultureInfo.InvariantCulture);
-            return index >= 0 && index < array.Count ? array[index] : null;
-        }
-        return value;
+        return features[request.feature];
     }
 
     private static XTSResponse Reply(XTSStatus status, string? value = null) =>

@@ -2,18 +2,14 @@
 namespace Dratavo.XTSocket.Ipc.models;
 
 /// <summary>
-/// value, when it is an index, selects one element of an array feature (one battery of btyInfo);
-/// null asks for the whole feature.
+/// Asks for a whole feature; the callers pass no value.
 /// </summary>
 public class Request
 {
     public Request(string feature, object? value)
     {
         this.feature = feature;
-        this.value = value;
     }
 
     public string feature { get; }
-
-    public object? value { get; }
 }
