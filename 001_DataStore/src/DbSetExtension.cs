@@ -132,7 +132,7 @@ namespace DataStore
             AddRange(t, datas);
 
         /// <summary>
-        /// Failures are logged and not rethrown, so callers carry on as if the row were queued.
+        /// Failures are logged and rethrown, so callers do not carry on as if the row were queued.
         /// </summary>
         private static void Add<T>(this DbSet<T> t, T data) where T : class, ITableRaw
         {
@@ -143,6 +143,7 @@ namespace DataStore
             catch (Exception e)
             {
                 Log.Fatal(XSightDbContext.TAG, e, "Exception raised while executing Add");
+                throw;
             }
         }
         
@@ -155,6 +156,7 @@ namespace DataStore
             catch (Exception e)
             {
                 Log.Fatal(XSightDbContext.TAG, e, "Exception raised while executing AddRange");
+                throw;
             }
         }
 

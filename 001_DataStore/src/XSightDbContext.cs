@@ -43,17 +43,22 @@ namespace DataStore
             String cs = Constant.DATABASE_CONN_STR_PRODUCTION;
             connection = new SqliteConnection(cs);
             connection.Open();
-            // Parameter values appear in logs and exception messages.
-            optionsBuilder.UseSqlite(connection).EnableDetailedErrors().EnableSensitiveDataLogging(true);
+            optionsBuilder.UseSqlite(connection).EnableDetailedErrors();
         }
 
         public override void Dispose()
         {
             // Pending changes are saved on every Dispose, so callers only need to dispose. Saving
             // must come before base.Dispose, and the connection closes after EF is done with it.
-            SaveChanges();
-            base.Dispose();
-            connection?.Close();
+            try
+            {
+                SaveChanges();
+            }
+            finally
+            {
+                base.Dispose();
+                connection?.Close();
+            }
         }
 
     }

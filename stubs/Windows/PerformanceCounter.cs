@@ -10,7 +10,7 @@ namespace System.Diagnostics;
 /// Like a rate counter, the first NextValue returns 0; later ones read the device file. A
 /// category, counter or instance the file lacks throws InvalidOperationException, as Windows does.
 /// </summary>
-public class PerformanceCounter
+public class PerformanceCounter : IDisposable
 {
     private const string SECTION = "performanceCounters";
     private readonly string categoryName;
@@ -35,6 +35,11 @@ public class PerformanceCounter
             return 0;
         }
         return value;
+    }
+
+    // The counter reads the device file at each sample; nothing is held open.
+    public void Dispose()
+    {
     }
 
     private float ReadValue()

@@ -1,11 +1,16 @@
 using DataStore;
 using DataStore.CollectorRaws;
+using DataStore.CookerRaws;
+using DataStore.Enums;
+using DataStore.Utils;
 using DataStore.GlobalSettingsRaws;
 using Dratavo.Comm.Protocol;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using XSightService.Configuration.Models;
 using XSightService.Controllers;
+using XSightService.Cookers;
+using XSightService.Cookers.Application;
 using XSightService.Messengers.Messages;
 using XSightService.Model;
 using XSightService.Utils;
@@ -51,7 +56,7 @@ internal sealed class AgentRig : IDisposable
             ["cDiff"] = new JArray(
                 new JObject { ["cId"] = "prof-" + version, ["type"] = "prof", ["op"] = "add", ["obj"] = Obj(values) },
                 new JObject { ["cId"] = "cookCfg-" + version, ["type"] = "cookCfg", ["op"] = "add",
-                    ["obj"] = Obj(new() { ["cookersPeriod"] = "180", ["cookedMsgSendPeriod"] = "30" }) })
+                    ["obj"] = Obj(new() { ["cookersPeriod"] = "180", ["cookedMsgSendPeriod"] = "30", ["cookedMsgSendTime"] = "1800" }) })
         }.ToString();
     }
 
@@ -218,11 +223,64 @@ public class CookingTests
     [Fact]
     public void ScheduledCookFallsInTheDeliveryWindow()
     {
-        // The window of the whole time next when the rig started, or of the one after if it passed.
+        // The send time (30 min) of the whole time next when the rig started, or of the one after
+        // if it passed; the send period ends there too.
         var nextWhole = Util.GetNextWholeTime(AgentRig.COOKER_PERIOD);
         using var rig = new AgentRig();
         var next = long.Parse(Setting(GlobalSettingsKeys.NEXT_COOKER_TIME)!);
-        Assert.InRange(next, nextWhole, Util.GetNextWholeTime(AgentRig.COOKER_PERIOD) + Util.GetMillisFromMin(30) - 1);
+        Assert.InRange(next, nextWhole + Util.GetMillisFromMin(30), Util.GetNextWholeTime(AgentRig.COOKER_PERIOD) + Util.GetMillisFromMin(30));
+    }
+
+    [Fact]
+    public void SystemUsageHasABucketPerConnectionTypeThatTakesEverySystemDrain()
+    {
+        DatabaseUtils.MigrateXSightDatabase();
+        DatabaseUtils.WipeAllTables();
+        const long minute = 60000L, start = 1000 * minute;
+        using (var db = new XSightDbContext())
+        {
+            db.InstalledAppRaws.Insert(new[] { "a.exe", "b.exe" }.Select(exe => new InstalledAppRaw(exe, exe, exe, 0, "1", 1, 0, exe, 0, 0, 0, 0)));
+            db.AppExceptionRaws.Insert(new[] { new AppExceptionRaw("a.exe", 0), new AppExceptionRaw("b.exe", 0) });
+            db.AppDataUsageRaws.Insert(new[]
+            {
+                new AppDataUsageRaw(start + minute, NetworkType.WIFI, "a.exe", start, start + minute, 100, 0, 0, 0, 0, 0, 0),
+                new AppDataUsageRaw(start + minute, NetworkType.MOBILE, "b.exe", start, start + minute, 50, 0, 0, 0, 0, 0, 0)
+            });
+            db.ForegroundApplicationRaws.Insert(new[] { new ForegroundApplicationRaw(start, "a.exe"), new ForegroundApplicationRaw(start + 2 * minute, "b.exe") });
+            db.BatteryRaws.Insert(new[] { new BatteryRaw(start, 90, 1, 0, 0), new BatteryRaw(start + minute, 85, 1, 0, 0), new BatteryRaw(start + 3 * minute, 82, 1, 0, 0) });
+        }
+
+        var msg = new CookedDataMsg();
+        new AppDataUsageCooker().Cook(new TimePeriod(start, start + 4 * minute), false, msg);
+        var system = msg.appDataList.Where(it => it.packageName == "system").ToList();
+        Assert.Equal(new long[] { 100, 50 }, system.Select(it => it.download).OrderDescending());
+        Assert.Equal(8, system.Sum(it => it.appDrain));
+    }
+
+    [Fact]
+    public void StorageChangeIsCookedAgainUntilTheUploadSucceeds()
+    {
+        DatabaseUtils.MigrateXSightDatabase();
+        DatabaseUtils.WipeAllTables();
+        const long minute = 60000L, start = 1000 * minute;
+        using (var db = new XSightDbContext())
+        {
+            db.InstalledAppRaws.Insert(new InstalledAppRaw("c", "c.exe", "C", 0, "1", 0, 0, "C", 0, 0, 0, 0));
+            db.AppStorageUseRaws.Insert(new AppStorageUseRaw(start + minute, "c", "C", 0, 10 << 20, 0, 0, 0));
+        }
+
+        var cooker = new AppEventCooker();
+        int StorageEvents()
+        {
+            var msg = new CookedDataMsg();
+            cooker.Cook(new TimePeriod(start, start + 2 * minute), false, msg);
+            return msg.appEventList.Single().appEventAggregate.Count(it => it.eventType == (int)AppStatus.STORAGE);
+        }
+
+        Assert.Equal(1, StorageEvents());
+        Assert.Equal(1, StorageEvents());
+        cooker.OnSuccessfulCook();
+        Assert.Equal(0, StorageEvents());
     }
 
     [Fact]

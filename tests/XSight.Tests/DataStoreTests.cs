@@ -65,6 +65,14 @@ public class DataStoreTests
         }
         using (var db = new XSightDbContext())
         {
+            // A failing command throws and names no stored value.
+            var id = db.ForegroundApplicationRaws.First(r => r.time == 200).Id;
+            var duplicate = new ForegroundApplicationRaw(500, "app500") { Id = id };
+            Assert.DoesNotContain($"Id: {id}", Assert.Throws<InvalidOperationException>(() => db.ForegroundApplicationRaws.Insert(duplicate)).Message);
+            db.ChangeTracker.Clear();
+        }
+        using (var db = new XSightDbContext())
+        {
             Assert.Equal(new[] { "app100", "replaced", "app300", "app400" },
                 db.ForegroundApplicationRaws.GetAll().OrderBy(r => r.time).Select(r => r.appId));
 

@@ -28,8 +28,11 @@ public class IpcTests
             Assert.Equal(IpcStrings.AGENT_STATUS_REQUEST_MSG, Take(serverReceived));
             server.Send("{\"isConnected\":true}");
             server.Send("second");
+            // Two-byte characters, one of them split by the 255-byte read.
+            server.Send(new string('é', 200));
             Assert.Equal("{\"isConnected\":true}", Take(clientReceived));
             Assert.Equal("second", Take(clientReceived));
+            Assert.Equal(new string('é', 200), Take(clientReceived));
         }
 
         Assert.False(serverConnected.Take(new CancellationTokenSource(TIMEOUT).Token));

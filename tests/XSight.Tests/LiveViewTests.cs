@@ -8,6 +8,7 @@ using XSightService.LiveView.Handler;
 using XSightService.LiveView.Interfaces;
 using XSightService.LiveView.Models;
 using XSightService.LiveView.Messages;
+using XSightService.LiveView.Utils;
 using XSightService.Managers;
 using XSightService.Messengers.Messages;
 using XSightService.Model;
@@ -127,7 +128,7 @@ public class LiveViewTests : IDisposable
         var details = feeds.Next("resp");
         Assert.Equal("0,all,dev", (string)details["style"]!);
         Assert.Equal(42, (int)Values(details, 40)!.Single()["v"]!);
-        Assert.Equal((7, -5), ((int)Values(details, 1)![0]["v"]!, (int)Values(details, 1)![0]["t"]!));
+        Assert.Equal((7, 5), ((int)Values(details, 1)![0]["v"]!, (int)Values(details, 1)![0]["t"]!));
         Assert.Null(Values(details, 2));
     }
 
@@ -249,7 +250,8 @@ public class LiveViewTests : IDisposable
     [Fact]
     public void LeavingTheFenceSendsAnEmptyNotifyAndPausesUntilReentry()
     {
-        var session = NewSession("""{"tId":0,"disp":1,"loc":[44000000,-80000000,43000000,-79000000]}""");
+        // The event topic 10 may be asked for too.
+        var session = NewSession("""{"tId":0,"disp":1,"loc":[44000000,-80000000,43000000,-79000000]},{"tId":10}""");
         void Collect(string location)
         {
             session.OnPreCollect();
@@ -266,6 +268,11 @@ public class LiveViewTests : IDisposable
 
         Collect("43.6,-79.4");
         Assert.Equal("43.6,-79.4", (string)Values(feeds.Next("notify"), 0)!.Single()["v"]!);
+
+        // Stopping the location source before it was set up clears it all the same.
+        var locationApi = LocationMonitorApi.instance;
+        locationApi.Stop();
+        Assert.NotSame(locationApi, LocationMonitorApi.instance);
     }
 
     [Fact]

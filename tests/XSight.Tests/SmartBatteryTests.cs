@@ -4,6 +4,7 @@ using DataStore.GlobalSettingsRaws;
 using DataStore.Utils;
 using Newtonsoft.Json.Linq;
 using XSightService.Cookers;
+using XSightService.Managers;
 using XSightService.Messengers.Messages;
 using XSightService.Utils;
 
@@ -33,6 +34,10 @@ public class SmartBatteryTests
         var status = rig.controller.GetAgentStatusMsg();
         Assert.Equal((string)socket["info"]!["sockInfo"]!, status.socketVersion);
         Assert.All(status.socketList.Single().smartBatteryList, it => Assert.Equal(config, it.config));
+
+        // A config for a socket not connected is kept for when it connects.
+        EventBus.Post(new SmartInfoMsg { id = 2, deviceId = DEVICE_ID, packageName = "absent", outputJson = "{}" });
+        Assert.Equal("{}", DbUtil.GetSocketConfig());
     }
 
     [Fact]
@@ -47,6 +52,8 @@ public class SmartBatteryTests
                 new SmartBatteryRaw(start - minute, "p", 0, "A", 3000, 4000, 10),
                 new SmartBatteryRaw(start + minute, "p", 0, "A", 2500, 4000, 11),
                 new SmartBatteryRaw(start + 2 * minute, "p", 0, "A", 2700, 4000, 11),
+                // A reading with no capacity is left out.
+                new SmartBatteryRaw(start + 2 * minute + 1, "p", 0, "A", 0, 0, 11),
                 new SmartBatteryRaw(start + minute, "p", 1, "B", 1000, 2000, 5),
                 // B taken out of its slot.
                 new SmartBatteryRaw(start + 2 * minute, "p", 1, "", 0, 0, 0)

@@ -12,7 +12,7 @@ public static class MiscUtils
         value.Aggregate(0, (acc, x) => acc * 31 + x);
     
     public static string ToTitleCase(this string value) =>
-        value.Length < 2 ? value : $"{char.ToUpper(value[0])}{value[1..].ToLower()}";
+        value.Length == 0 ? value : $"{char.ToUpper(value[0])}{value[1..].ToLower()}";
 
     
 }

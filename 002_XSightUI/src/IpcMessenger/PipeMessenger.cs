@@ -90,8 +90,7 @@ namespace XSightUI.IpcMessenger
 
         private void OnMessengerConnected(object? sender, bool connected)
         {
-            // A disconnect is reported twice (read loop and close); only the current client's
-            // first report counts.
+            // Only the current client's reports count, and only those that change the state.
             if (sender is not PipeClient client || client != pipeClient || IsConnected == connected)
             {
                 return;

@@ -38,13 +38,12 @@ namespace XSightUI.UI
             log_dropdown_btn.ItemsSource = Enum.GetValues(typeof(LogEventLevel));
 
             // Set the selected item to current active log level
-            log_dropdown_btn.SelectedItem = Util.GetLogLevel();
+            log_dropdown_btn.SelectedItem = Enum.TryParse(Util.GetLogLevel(), out LogEventLevel level) ? level : null;
         }
 
         private void log_dropdown_btn_SelectionChanged(Object sender, EventArgs e)
         {
-            // The items are LogEventLevel values, the first selection is the stored name; both
-            // give the level's name.
+            // The items are LogEventLevel values; ToString gives the level's name.
             var selectedValue = log_dropdown_btn.SelectedItem?.ToString() ?? Util.GetLogLevel();
 
             // dont send request to agent if it's the same level

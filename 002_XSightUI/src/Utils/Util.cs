@@ -33,8 +33,8 @@ namespace XSightUI.Utils
             string registyKey = @"HARDWARE\DESCRIPTION\System\BIOS";
             // Opens the 64-bit view explicitly so a 32-bit process reads the same BIOS key; a
             // missing key yields null and both values fall back to empty strings.
-            RegistryKey regKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64)
-                .OpenSubKey(registyKey);
+            using RegistryKey baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
+            using RegistryKey regKey = baseKey.OpenSubKey(registyKey);
 
             // Always holds both keys, so callers can index without checking; a missing or null
             // registry value becomes "".
@@ -176,9 +176,10 @@ namespace XSightUI.Utils
         public static ImageSource GetImageSource(string imagePath)
         {
             ImageSource imageSource = null;
-            // Prefixes the app package scheme so the path resolves against packaged content, e.g.
-            // "Assets/icon.svg" becomes an ms-appx URI.
-            imagePath = Path.Combine("ms-appx:///", imagePath);
+            // Prefixes the app scheme so the path resolves against the app's content (the exe
+            // folder, as the app is unpackaged), e.g. "Images/a.png" or "/Images/a.png" becomes
+            // "ms-appx:///Images/a.png".
+            imagePath = "ms-appx:///" + imagePath.TrimStart('/');
 
             // SVG needs SvgImageSource; every other extension, including none, is loaded as a
             // bitmap.

@@ -15,6 +15,7 @@ namespace IPC.NamedPipes
         private readonly CancellationTokenSource tokenSource = new CancellationTokenSource();
         private readonly PipeIOHandler ioHandler;
         private bool disposed;
+        private bool disconnectNotified;
 
         /// <summary>
         /// "." names the local machine. Asynchronous is needed for the awaited reads and writes.
@@ -83,12 +84,17 @@ namespace IPC.NamedPipes
         }
         public void NotifyDisconnection()
         {
+            disconnectNotified = true;
             MessengerConnected?.Invoke(this, false);
         }
 
+        /// <summary>
+        /// A disconnect that NotifyDisconnection has already reported is not reported again.
+        /// </summary>
         public void OnClose()
         {
-            MessengerConnected?.Invoke(this, false);
+            if (!disconnectNotified)
+                MessengerConnected?.Invoke(this, false);
         }
         #region IDisposable Members
 

@@ -36,6 +36,9 @@ namespace IPC.NamedPipes
         public async Task StartReceiver()
         {
             byte[] buffer = new byte[PipeIOHandler.BUFFER_SIZE];
+            char[] chars = new char[PipeIOHandler.BUFFER_SIZE];
+            // The decoder keeps the bytes of a character split across two reads for the next one.
+            Decoder decoder = Encoding.UTF8.GetDecoder();
             StringBuilder message = new StringBuilder();
 
   
@@ -50,9 +53,7 @@ namespace IPC.NamedPipes
                     pipeListener.NotifyDisconnection();
                     break;
                 }
-                // Each chunk is decoded separately, so a multi-byte UTF-8 character split across a
-                // 255-byte boundary does not decode correctly.
-                message.Append(Encoding.UTF8.GetString(buffer, 0, bytesRead));
+                message.Append(chars, 0, decoder.GetChars(buffer, 0, bytesRead, chars, 0));
 
                 // Off Windows the pipe is in byte mode and each message ends with '\n'.
                 int end;

@@ -76,10 +76,13 @@ public class WatchlistController
         {
             var watchlistBreachedMsg = new WatchlistNoticeMsg();
             watchlistBreachedMsg.deviceId = McUtils.GetDeviceId();
-            foreach (var watchlistEvaluator in baseController.runningWatchlistEvaluators)
+            lock (baseController.runningWatchlistEvaluators)
             {
-                Log.D(TAG, $"Checking watchlist {watchlistEvaluator.GetName()}");
-                watchlistEvaluator.Evaluate(endTime, watchlistBreachedMsg);
+                foreach (var watchlistEvaluator in baseController.runningWatchlistEvaluators)
+                {
+                    Log.D(TAG, $"Checking watchlist {watchlistEvaluator.GetName()}");
+                    watchlistEvaluator.Evaluate(endTime, watchlistBreachedMsg);
+                }
             }
 
             //Notify mc server

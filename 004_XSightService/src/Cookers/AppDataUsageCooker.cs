@@ -46,10 +46,10 @@ namespace XSightService.Cookers {
             // Usage is folded in before drains, so drain data lands on entries that usage has
             // already created.
             var dataList = GetAppDataList(timePeriod, appsDataUsages, batteryAppDrains);
-            // DistinctBy keeps only the first entry per package name. The system and unknown
-            // buckets all carry the names "system" and "unknown", so only one bucket of each is
-            // added. The log below shows the list before this filter.
-            cookedDataMsg.appDataList.AddRange(dataList.DistinctBy(app => app.packageName));
+            // DistinctBy keeps only the first entry per package name and connection type, so each
+            // connection type's "system" and "unknown" bucket is added. The log below shows the
+            // list before this filter.
+            cookedDataMsg.appDataList.AddRange(dataList.DistinctBy(app => (app.packageName, app.connectionTypeId)));
             D(TAG, "output: " + JsonConvert.SerializeObject(dataList));
         }
 
@@ -86,9 +86,9 @@ namespace XSightService.Cookers {
                 if (!IsValidPackageName(raw)) continue;
                 if (installedAppMap.TryGetValue(raw.packageName, out var installedApp)) {
                     // Only a system app whose exception entry has send 0 is added to the system
-                    // dictionary. All other installed apps are kept per appId.
+                    // bucket. All other installed apps are kept per appId.
                     if (installedApp.isSystem == 1 && AppCanSendData(raw.packageName, appExceptionMap)) {
-                        UpdateApp(systemDic, installedApp.appId, raw, timePeriod, "system");
+                        UpdateApp(systemDic, "system", raw, timePeriod, "system");
                     } else {
                         UpdateInstalledApp(appDic, installedApp.appId, raw, timePeriod);
                     }

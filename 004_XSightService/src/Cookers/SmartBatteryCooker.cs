@@ -125,7 +125,7 @@ namespace XSightService.Cookers {
                     dischargeTime = slotInfo.dischargeTime,
                     dischargeLevel = slotInfo.dischargeLevel,
                     currentCapacity = (int)smartBatteryRaws
-                        .Where(it => it.batteryId == slotInfo.batteryId && it.currentCapacity > -1)
+                        .Where(it => it.batteryId == slotInfo.batteryId && it.currentCapacity > 0)
                         .Select(it => it.currentCapacity)
                         .Average()
                 });

@@ -58,8 +58,8 @@ namespace XSightService.LiveView
                 }
             }
 
-            // Add throws if lvStart.Topics already holds id 10.
-            standardTopics.Add(10, EventMonitor.TOPIC_IN);
+            // Kept as requested when lvStart.Topics already holds id 10.
+            standardTopics.TryAdd(10, EventMonitor.TOPIC_IN);
         }
 
         public int GetViewId() => lvStart.ViewId;
@@ -402,7 +402,7 @@ namespace XSightService.LiveView
 
         private bool IsSignificantChange(Result prevValue, dynamic currentValue, TopicIn topic)
         {
-            if (-prevValue.Time > LvSessionController.dataStoreTime) return true;
+            if (prevValue.Time > LvSessionController.dataStoreTime) return true;
             
             // Errors compare by code, a null reading compares against the previous Value, and
             // topic 0 uses the location comparison.

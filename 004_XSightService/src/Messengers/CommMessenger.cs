@@ -214,7 +214,9 @@ namespace XSightService.Messengers
             var deviceConnectMsg = CommUtils.GetDeviceConnectMsg();
             if (string.IsNullOrEmpty(deviceConnectMsg.deviceId) == false)
             {
-                // Subscribes before sending, so the reply cannot arrive unhandled.
+                // Subscribes before sending, so the reply cannot arrive unhandled, and once only,
+                // though an earlier request went unanswered.
+                EventBus.DeviceConnectMsgReceivers -= DeviceConnectMsgReceiver;
                 EventBus.DeviceConnectMsgReceivers += DeviceConnectMsgReceiver;
                 SendMessage(deviceConnectMsg);
             }

@@ -48,7 +48,8 @@ namespace XSightService.Model
         /// </summary>
         public override bool Equals(object obj)
         {
-            return obj?.GetHashCode() == GetHashCode();
+            return obj is TimerTask other && Equals(other.task.GetInvocationList()[0].Target, task.GetInvocationList()[0].Target)
+                && other.task.GetInvocationList()[0].Method == task.GetInvocationList()[0].Method;
         }
 
         public string GetName()

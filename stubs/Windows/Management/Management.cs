@@ -28,7 +28,7 @@ public class ObjectQuery
 /// Answers the queries the service makes, SELECT * FROM class, from the device file. Names are
 /// matched without regard to case, as WMI does. Errors surface in Get, as WMI's do.
 /// </summary>
-public class ManagementObjectSearcher
+public class ManagementObjectSearcher : IDisposable
 {
     private const string SECTION = "wmi";
     private const string DEFAULT_SCOPE = "root\\cimv2";
@@ -62,11 +62,16 @@ public class ManagementObjectSearcher
         return new ManagementObjectCollection(rows.OfType<JObject>().Select(row => new ManagementObject(row)));
     }
 
+    // Nothing is held open here: Get reads the device file and returns.
+    public void Dispose()
+    {
+    }
+
     internal static JToken? Find(JObject? container, string name) =>
         container?.Properties().FirstOrDefault(it => string.Equals(it.Name, name, StringComparison.OrdinalIgnoreCase))?.Value;
 }
 
-public class ManagementObjectCollection : IEnumerable<ManagementBaseObject>
+public class ManagementObjectCollection : IEnumerable<ManagementBaseObject>, IDisposable
 {
     private readonly List<ManagementBaseObject> objects;
 
@@ -78,13 +83,18 @@ public class ManagementObjectCollection : IEnumerable<ManagementBaseObject>
     public IEnumerator<ManagementBaseObject> GetEnumerator() => objects.GetEnumerator();
 
     IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+
+    // The rows are read into memory; nothing is held open.
+    public void Dispose()
+    {
+    }
 }
 
 /// <summary>
 /// A property the row lacks throws ManagementException ("Not found"); JSON numbers read back as
 /// long or double, strings as string, booleans as bool, null as null (unannotated, as WMI's).
 /// </summary>
-public class ManagementBaseObject
+public class ManagementBaseObject : IDisposable
 {
     private readonly JObject properties;
 
@@ -100,6 +110,11 @@ public class ManagementBaseObject
             var value = ManagementObjectSearcher.Find(properties, propertyName) ?? throw new ManagementException("Not found");
             return value is JValue jValue ? jValue.Value! : value.ToString();
         }
+    }
+
+    // The row is read from memory; nothing is held open.
+    public void Dispose()
+    {
     }
 }
 

@@ -34,16 +34,17 @@ internal static class BrowserAppUtils
 
     private static IEnumerable<InstalledAppRaw> CollectInstalledBrowsers(RegistryKey internetKey)
     {
-        return internetKey.GetSubKeyNames()
-            .Select(it => GetBrowserInfo(internetKey, it))
-            .OfType<InstalledAppRaw>();
+        using (internetKey)
+            return internetKey.GetSubKeyNames()
+                .Select(it => GetBrowserInfo(internetKey, it))
+                .OfType<InstalledAppRaw>().ToList();
     }
 
     private static InstalledAppRaw? GetBrowserInfo(RegistryKey internetKey, string browserKeyName)
     {
-        var browserKey = internetKey.OpenSubKey(browserKeyName);
+        using var browserKey = internetKey.OpenSubKey(browserKeyName);
 
-        var browserCommand = browserKey?.OpenSubKey(@"shell\open\command");
+        using var browserCommand = browserKey?.OpenSubKey(@"shell\open\command");
         // The command's default value with outer quotes trimmed. Only a value ending in a
         // case-sensitive ".exe" is kept, so a command followed by arguments is skipped.
         var executablePath = ((string?)browserCommand?.GetValue(null))?.Trim('"');

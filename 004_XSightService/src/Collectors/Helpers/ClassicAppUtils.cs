@@ -26,7 +26,8 @@ internal static class ClassicAppUtils
 
         var win32AppsList = new List<InstalledAppRaw>();
 
-        foreach (var uninstallKey in uninstallKeys) win32AppsList.AddRange(GetWin32Apps(uninstallKey));
+        foreach (var uninstallKey in uninstallKeys)
+            using (uninstallKey) win32AppsList.AddRange(GetWin32Apps(uninstallKey));
 
         return win32AppsList;
     }
@@ -34,7 +35,11 @@ internal static class ClassicAppUtils
     private static IEnumerable<InstalledAppRaw> GetWin32Apps(RegistryKey uninstallKey)
     {
         return uninstallKey.GetSubKeyNames()
-            .SelectMany(it => ReadUninstallEntry(uninstallKey.OpenSubKey(it), it));
+            .SelectMany(it =>
+            {
+                using var sk = uninstallKey.OpenSubKey(it);
+                return ReadUninstallEntry(sk, it).ToList();
+            });
     }
 
     private static IEnumerable<InstalledAppRaw> ReadUninstallEntry(RegistryKey? sk, string keyName)

@@ -117,10 +117,13 @@ public class SmartBatteryInitHandler
 
     private void InitSocket(string? packageName, string? configString)
     {
-        // A blank config is parsed as an empty JSON object. packageName must be a key in
-        // connectedSockets, or the indexer throws. isInitialized is set even when socket is null.
-        connectedSockets[packageName].socket?.Init(JObject.Parse(string.IsNullOrWhiteSpace(configString) ? "{}" : configString));
-        connectedSockets[packageName].isInitialized = true;
+        // A blank config is parsed as an empty JSON object. A package not connected yet gets the
+        // saved config once it connects. isInitialized is set even when socket is null.
+        SocketData? socketData;
+        lock (connectedSockets)
+            if (packageName == null || !connectedSockets.TryGetValue(packageName, out socketData)) return;
+        socketData.socket?.Init(JObject.Parse(string.IsNullOrWhiteSpace(configString) ? "{}" : configString));
+        socketData.isInitialized = true;
     }
 
     private static SocketData GetSocketData(Socket socketInfo, IBatteryInfo batteryInfo)

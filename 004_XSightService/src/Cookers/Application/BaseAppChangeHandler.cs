@@ -34,7 +34,7 @@ namespace XSightService.Cookers.Application
 
         internal protected Dictionary<string, AppStorageUseRaw> GetAppStorageUseRaws()
         {
-            XSightDbContext context = new();
+            using XSightDbContext context = new();
             // Per app, the last raw in each group is kept.
             return context.AppStorageUseRaws.GetByTime(timePeriod.startTime, timePeriod.endTime)
                        .GroupBy(x => x.appId)

@@ -36,9 +36,8 @@ public class NetworkChangeLogger
     private async void OnNetworkAddressChangedEvent(object sender, EventArgs e)
     {
         // Events that arrive while a check is in progress are ignored.
-        if (isRunning) return;
+        if (Interlocked.Exchange(ref isRunning, true)) return;
 
-        isRunning = true;
         // The previous set is captured before the await, because connectedNetworks is reassigned
         // after it.
         var existing = connectedNetworks;

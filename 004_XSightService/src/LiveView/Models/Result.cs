@@ -11,10 +11,10 @@ namespace XSightService.LiveView.Models
         public long CollectTime { get; set; }
 
         /// <summary>
-        /// For a past CollectTime this is zero or negative. Collected 5000 ms ago gives -5, and
-        /// division truncates toward zero, so 4999 ms ago gives 0.
+        /// For a past CollectTime this is zero or positive. Collected 5000 ms ago gives 5, and
+        /// division truncates toward zero, so 4999 ms ago gives 4.
         /// </summary>
-        private int time { get => (int) ((CollectTime - Util.GetCurrentTimeMillis) / 1000); }
+        private int time { get => (int) ((Util.GetCurrentTimeMillis - CollectTime) / 1000); }
 
         public Result(object value)
         {

@@ -86,7 +86,7 @@ namespace XSightService.LiveView.Models
         /// <summary>
         /// Location fencing to select the geotabs.
         /// The numbers are sent in string format.
-        /// "loc":["40.734489", "-73.993528"]
+        /// "loc":["44000000", "-80000000", "43000000", "-79000000"]
         /// </summary>
         [JsonProperty(PropertyName = "loc")]
         public IList<int> Fence { get; set; }

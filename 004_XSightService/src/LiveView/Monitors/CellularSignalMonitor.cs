@@ -42,8 +42,9 @@ namespace XSightService.LiveView.Monitors
         {
             try
             {
-                ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_POTSModem");
-                foreach (ManagementObject share in searcher.Get())
+                using ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_POTSModem");
+                using ManagementObjectCollection modems = searcher.Get();
+                foreach (ManagementObject share in modems)
                 {
                     // Any modem with Status "OK" counts as present. A WMI failure is treated as no
                     // SIM.

@@ -64,6 +64,7 @@ namespace XSightService.LiveView.Monitors
         public override void Stop()
         {
             Log.D(TAG, "Stop");
+            perfCounter?.Dispose();
         }
 
     }

@@ -21,17 +21,20 @@ namespace XSightService.LiveView.Monitors
             Log.D(TAG, "Collect");
             // TotalVisibleMemorySize and FreePhysicalMemory are both reported in kilobytes.
             var searcher = new ObjectQuery("SELECT * FROM Win32_OperatingSystem");
-            var collection = new ManagementObjectSearcher(searcher);
-            var managementObjs = collection.Get();
+            using var collection = new ManagementObjectSearcher(searcher);
+            using var managementObjs = collection.Get();
 
             long availableMemory = 0;
             long usedMemory = 0;
 
             foreach (ManagementObject mo in managementObjs)
             {
-                var availablePhysicalMemoryInKB = Convert.ToInt64(mo["TotalVisibleMemorySize"]);
-                availableMemory += availablePhysicalMemoryInKB;
-                usedMemory += availablePhysicalMemoryInKB - Convert.ToInt64(mo["FreePhysicalMemory"]);
+                using (mo)
+                {
+                    var availablePhysicalMemoryInKB = Convert.ToInt64(mo["TotalVisibleMemorySize"]);
+                    availableMemory += availablePhysicalMemoryInKB;
+                    usedMemory += availablePhysicalMemoryInKB - Convert.ToInt64(mo["FreePhysicalMemory"]);
+                }
             }
 
             // Multiplying by 100 before dividing keeps the integer result; 8,000,000 KB total with

@@ -145,8 +145,11 @@ namespace XSightService.LiveView.Utils
                 if (dispose)
                     return;
 
-                geoLocator.StatusChanged -= OnStatusChanged;
-                geoLocator.PositionChanged -= OnLocationChanged;
+                if (geoLocator != null)
+                {
+                    geoLocator.StatusChanged -= OnStatusChanged;
+                    geoLocator.PositionChanged -= OnLocationChanged;
+                }
                 dispose = true;
                 lastLocation = null;
                 geoLocator = null;

@@ -30,7 +30,7 @@ namespace XSightService.LiveView.Utils
 
         public static int GetSignalStrengthPercentage(NetworkType network)
         {
-            Process p = GetSignalStrengthProcess(network);
+            using Process p = GetSignalStrengthProcess(network);
             string output = ProcessRunner.Run(p);
             System.Text.RegularExpressions.GroupCollection arr = SignalRegex().Match(output ?? "").Groups;
             System.Text.RegularExpressions.Group group = arr[1];

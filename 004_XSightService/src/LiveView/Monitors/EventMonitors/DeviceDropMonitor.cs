@@ -24,8 +24,9 @@ namespace XSightService.LiveView.Monitors.EventMonitors
         private void OnDeviceDrop(object sender, DeviceDropRaw deviceDropRaw)
         {
             // The alert fires on the drop after the count reaches the threshold: with a threshold
-            // of 3, the fourth drop posts and resets.
-            if(count == deviceDropThershold)
+            // of 3, the fourth drop posts and resets. A threshold lowered below the count fires on
+            // the next drop.
+            if(count >= deviceDropThershold)
             {
                 EventBus.Post(new LvEventMessage("Device Drop"));
                 count = 0;
