@@ -48,8 +48,7 @@ namespace XSightService.Model
         /// </summary>
         public override bool Equals(object obj)
         {
-            return obj is TimerTask other && Equals(other.task.GetInvocationList()[0].Target, task.GetInvocationList()[0].Target)
-                && other.task.GetInvocationList()[0].Method == task.GetInvocationList()[0].Method;
+            return obj is TimerTask other && other.task.GetInvocationList()[0].Equals(task.GetInvocationList()[0]);
         }
 
         public string GetName()
