@@ -19,7 +19,7 @@ public class CollectionTests
         using var rig = new AgentRig();
         using var notifyApp = new PipeClient("xsight-notify-icon-app-pipe");
         await notifyApp.StartOrConnect().WaitAsync(TIMEOUT);
-        notifyApp.Send(JsonConvert.SerializeObject(new PorcessIdRaw { processId = Environment.ProcessId, time = Util.GetPassedWholeTime(AgentRig.COLLECTOR_PERIOD) - 1000 }));
+        notifyApp.Send(JsonConvert.SerializeObject(new ProcessIdRaw { processId = Environment.ProcessId, time = Util.GetPassedWholeTime(AgentRig.COLLECTOR_PERIOD) - 1000 }));
         long end = 0;
         Wait(() =>
         {

@@ -153,7 +153,7 @@ public class ServiceStartTests : IDisposable
         using var app = await ConnectApp(IpcStrings.XSIGHT_NOTIFY_ICON_APP_PIPE);
         Assert.Equal(IpcStrings.FOREGROUND_COLLECTION_START, Next());
 
-        app.Send(JsonConvert.SerializeObject(new PorcessIdRaw { processId = Environment.ProcessId, time = 1000 }));
+        app.Send(JsonConvert.SerializeObject(new ProcessIdRaw { processId = Environment.ProcessId, time = 1000 }));
         Wait(() =>
         {
             collector.Collect(new TimePeriod(0, 2000));

@@ -30,12 +30,12 @@ public class ForegroundAppCollector : BaseCollector
         NotifyAppController.instance.Start();
     }
 
-    private void OnNewForegroundApp(object? sender, PorcessIdRaw porcessIdRaw)
+    private void OnNewForegroundApp(object? sender, ProcessIdRaw processIdRaw)
     {
-        var appId = GetAppId(porcessIdRaw.processId);
+        var appId = GetAppId(processIdRaw.processId);
         if (appId == null) return;
         // The app's own time is used when it sent one.
-        var time = porcessIdRaw.time > 0 ? porcessIdRaw.time : Util.GetCurrentTimeMillis;
+        var time = processIdRaw.time > 0 ? processIdRaw.time : Util.GetCurrentTimeMillis;
         pendingRaws.Add(new ForegroundApplicationRaw(time, appId));
     }
 

@@ -4,7 +4,7 @@ namespace DataStore.CollectorRaws
     /// JSON sent by the notify-icon app when a process comes to the foreground. The collector
     /// resolves processId to the app and stores it with time as a ForegroundApplicationRaw.
     /// </summary>
-    public class PorcessIdRaw
+    public class ProcessIdRaw
     {
         public int processId { get; set; }
         public long time { get; set; }
