@@ -25,7 +25,7 @@ public static class DatabaseUtils
     /// their DbSet property names.
     /// </summary>
     public static String[] GetAllTables() =>
-        typeof(XSightDbContext).GetProperties().Select(t=>t.Name).Where(t=>t.EndsWith("Raws")).Select(t=>t).OrderBy(t => t).ToArray();
+        typeof(XSightDbContext).GetProperties().Select(t=>t.Name).Where(t=>t.EndsWith("Raws")).OrderBy(t => t).ToArray();
 
     public static void MigrateXSightDatabase()
     {
