@@ -80,17 +80,17 @@ namespace DataStore
         public static void DeleteByTime<T>(this DbSet<T> t, Int64 startTime, Int64 endTime) where T : class, ICollectorRaw =>
             t.Where(x => x.time > startTime && x.time <= endTime).ExecuteDelete();
 
-        public static void DeleteByAppId<T>(this DbSet<T> t, IEnumerable<String> appId) where T : class, IAppDataRaw
+        public static void DeleteByAppId<T>(this DbSet<T> t, IEnumerable<String> appIds) where T : class, IAppDataRaw
         {
             // Sends one DELETE per id. An empty sequence deletes nothing.
-            foreach (var id in appId)
+            foreach (var id in appIds)
                 t.Where(x => x.appId == id).ExecuteDelete();
         }
 
-        public static void DeleteByExecutablePath(this DbSet<InstalledAppRaw> t, IEnumerable<String> executablePath)
+        public static void DeleteByExecutablePath(this DbSet<InstalledAppRaw> t, IEnumerable<String> executablePaths)
         {
-            foreach (var id in executablePath)
-                t.Where(x => x.executablePath == id).ExecuteDelete();
+            foreach (var path in executablePaths)
+                t.Where(x => x.executablePath == path).ExecuteDelete();
         }
         #endregion
         
