@@ -16,7 +16,7 @@ namespace IPC
             command = cmd;
         }
 
-        private const char STRING_SEPERATOR = ' ';
+        private const char STRING_SEPARATOR = ' ';
 
         public string command { get; set; }
         public List<string> parameters { get; set; } = new List<string>();
@@ -32,7 +32,7 @@ namespace IPC
 
             foreach (var parameter in parameters)
             {
-                commandBuilder.Append(STRING_SEPERATOR);
+                commandBuilder.Append(STRING_SEPARATOR);
                 commandBuilder.Append(parameter);
             }
 
@@ -45,7 +45,7 @@ namespace IPC
         /// </summary>
         public static AgentCommand Parse(string cmd)
         {
-            var tokens = cmd.Split(STRING_SEPERATOR);
+            var tokens = cmd.Split(STRING_SEPARATOR);
             AgentCommand command = new AgentCommand(tokens[0]);
 
             for (int i = 1; i < tokens.Length; i++)
