@@ -44,8 +44,7 @@ namespace IPC.NamedPipes
   
             while (!token.IsCancellationRequested)
             {
-                int bytesRead = 0;
-                bytesRead = await ReadAsync(buffer);
+                int bytesRead = await ReadAsync(buffer);
                 // A zero-byte read means the other end closed, or that the read was cancelled or
                 // invalid, as mapped in ReadAsync.
                 if (bytesRead <= 0)

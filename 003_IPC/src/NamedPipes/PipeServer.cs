@@ -139,7 +139,7 @@ namespace IPC.NamedPipes
         public void OnClose()
         {
             MessengerConnected?.Invoke(this, false);
-            Task.Run(WaitForConnectionAsync, cancellationTokenSource.Token); ;
+            Task.Run(WaitForConnectionAsync, cancellationTokenSource.Token);
         }
         public void Stop()
         {
