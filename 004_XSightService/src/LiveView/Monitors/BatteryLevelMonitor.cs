@@ -30,7 +30,7 @@ namespace XSightService.LiveView.Monitors
             {
                 // Without a battery, every session gets LvError(2) instead of the computed value.
                 if (report.Status == BatteryStatus.NotPresent)
-                    session.Notify(TID, new LvError(2));
+                    session.Notify(TID, new LvError(LvError.ERROR_FAILED_TO_COLLECT));
                 else
                     session.Notify(TID, percentage);
             }

@@ -34,7 +34,7 @@ namespace XSightService.LiveView.Monitors
                 if (strength.HasValue)
                     session.Notify(TID, strength);
                 else
-                    session.Notify(TID, new LvError(2));
+                    session.Notify(TID, new LvError(LvError.ERROR_FAILED_TO_COLLECT));
             }
         }
 

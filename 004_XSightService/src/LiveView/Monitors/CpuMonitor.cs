@@ -57,7 +57,7 @@ namespace XSightService.LiveView.Monitors
                 if (frequency.HasValue)
                     session.Notify(TID, frequency);
                 else
-                    session.Notify(TID, new LvError(2));
+                    session.Notify(TID, new LvError(LvError.ERROR_FAILED_TO_COLLECT));
             }
         }
 

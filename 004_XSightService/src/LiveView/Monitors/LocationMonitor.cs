@@ -37,7 +37,7 @@ namespace XSightService.LiveView.Monitors
             foreach (ILvSession session in sessions)
             {
                 if (!lastLocation.HasValue)
-                    session.Notify(TID, new LvError(2));
+                    session.Notify(TID, new LvError(LvError.ERROR_FAILED_TO_COLLECT));
                 else
                     session.Notify(TID, lastLocation.ToString());
             }

@@ -46,7 +46,7 @@ namespace XSightService.LiveView.Monitors
             if (!File.Exists(fileName))
             {
                 Log.E(TAG, $"JSON file {fileName} NOT FOUND on device");
-                return new LvError(6);
+                return new LvError(LvError.ERROR_FAILED_TO_READ_FILE);
             }
 
             JObject json;
@@ -56,7 +56,7 @@ namespace XSightService.LiveView.Monitors
             }
             catch (JsonException)
             {
-                return new LvError(7);
+                return new LvError(LvError.ERROR_FAILED_TO_PARSE_JSON);
             }
             foreach (var topicIn in topicIns)
             {
@@ -80,12 +80,12 @@ namespace XSightService.LiveView.Monitors
                 // error 5.
                 var value = json.SelectToken(key)?.ToString();
                 if (value == null)
-                    return new LvError(5);
+                    return new LvError(LvError.ERROR_FIELD_TYPE_IS_WRONG_OR_MISSING);
                 return value;
             }
             catch (JsonException)
             {
-                return new LvError(7);
+                return new LvError(LvError.ERROR_FAILED_TO_PARSE_JSON);
             }
         }
 
@@ -106,7 +106,7 @@ namespace XSightService.LiveView.Monitors
             }
             catch
             {
-                return new LvError(9);
+                return new LvError(LvError.ERROR_MISMATCHED_DATATYPE);
             }
         }
 
