@@ -59,7 +59,7 @@ namespace XSightService.LiveView
             }
 
             // Kept as requested when lvStart.Topics already holds id 10.
-            standardTopics.TryAdd(10, EventMonitor.TOPIC_IN);
+            standardTopics.TryAdd(EventMonitor.TID, EventMonitor.TOPIC_IN);
         }
 
         public int GetViewId() => lvStart.ViewId;
@@ -194,7 +194,7 @@ namespace XSightService.LiveView
             Log.V(Tag, $"ProcessTopicValue: {tId}:" + value);
             if (!ContainsTopic(tId, out var topic)) return;
             
-            if (tId == 0 && value is not LvError) CheckFence(topic, value);
+            if (tId == LocationMonitor.TID && value is not LvError) CheckFence(topic, value);
 
             // Errors are kept only on topics with ErrorFlag 1; on other topics an error is stored
             // as a null value.
@@ -213,7 +213,7 @@ namespace XSightService.LiveView
 
         private void SaveData(int tId, dynamic value, TopicIn topic)
         {
-            if (tId == 0) Log.D(Tag, "SaveData " + value);
+            if (tId == LocationMonitor.TID) Log.D(Tag, "SaveData " + value);
             SaveValue(tId, value, out Result result);
 
             if (topic.IsDisplayTopic())
@@ -410,7 +410,7 @@ namespace XSightService.LiveView
             {
                 LvError => !Equals(currentValue.code, prevValue.Error),
                 null => currentValue != prevValue.Value,
-                _ => topic.Id == 0
+                _ => topic.Id == LocationMonitor.TID
                          ? IsLocationSignificantChanged(prevValue, currentValue, topic)
                          : StandardSignificantChange(prevValue, currentValue, topic)
             };

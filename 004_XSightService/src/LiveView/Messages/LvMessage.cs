@@ -27,7 +27,7 @@ namespace XSightService.LiveView.Messages
         {
             // Serializes the runtime object, so subclass fields such as devLst and style go into
             // the payload under their JsonProperty names.
-            var message = new Messengers.Messages.DeviceMuxMsg { messageType = 0x2, payload = JsonConvert.SerializeObject(this) };
+            var message = new Messengers.Messages.DeviceMuxMsg { messageType = Messengers.Messages.DeviceMuxMsg.LV_MSG_TYPE, payload = JsonConvert.SerializeObject(this) };
             sessionController.Send(message);
             // Logged only after Send returns, so a Send that throws leaves no log entry.
             Log.D("Feed", $"SendFeedMessage {message.payload}");

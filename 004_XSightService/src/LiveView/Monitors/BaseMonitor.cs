@@ -48,9 +48,9 @@ namespace XSightService.LiveView.Monitors
             // CustomDataSourceNotFoundError.
             return type switch
             {
-                "XTS" => new LvXtSocketMonitor(),
-                "SNAP" => new LvXtSocketMonitor(),
-                "JSON" => new LvJsonMonitor(),
+                LvXtSocketMonitor.TYPE => new LvXtSocketMonitor(),
+                LvXtSocketMonitor.TYPE_SNAP => new LvXtSocketMonitor(),
+                LvJsonMonitor.TYPE => new LvJsonMonitor(),
                 _ => throw new CustomDataSourceNotFoundError(type),
             };
         }
