@@ -149,12 +149,12 @@ namespace XSightService.LiveView
 
             if (isFirstFeed)
             {
-                OnFeed(displayTopicsValue.ToTopicList(), "resp", "0,disp,dev");
+                OnFeed(displayTopicsValue.ToTopicList(), LvFeed.MODE_RESP, LvFeed.STYLE_0_DISP_DEV);
                 isFirstFeed = false;
             }
             else
             {
-                OnFeed(displayTopicsValue.ToTopicList(), "notify", "0,sdisp,dev");
+                OnFeed(displayTopicsValue.ToTopicList(), LvFeed.MODE_NOTIFY, LvFeed.STYLE_0_SDISP_DEV);
             }
             
             PurgeOldData();
@@ -186,7 +186,7 @@ namespace XSightService.LiveView
             {
                 new(0, new List<Result>())
             };
-            OnFeed(topicOuts, "notify", "0,sdisp,dev");
+            OnFeed(topicOuts, LvFeed.MODE_NOTIFY, LvFeed.STYLE_0_SDISP_DEV);
         }
         
         private void ProcessTopicValue(int tId, dynamic value)

@@ -40,11 +40,11 @@ namespace XSightService.LiveView.Messages
         /// </summary>
         public LvBuildTableFeed(int sId, System.Collections.Generic.List<TopicOut> topicOuts) {
             Type = "BuildTableFeed";
-            Mode = "resp";
+            Mode = LvFeed.MODE_RESP;
             Status = "ok";
             SessionId = sId;
-            State = "live";
-            Style = "0,all,dev";
+            State = LvFeed.STATE_LIVE;
+            Style = LvFeed.STYLE_0_ALL_DEV;
             DeviceLists = new System.Collections.Generic.List<DeviceList>() { new DeviceList(topicOuts, true) };
         }
 

@@ -23,11 +23,11 @@ namespace XSightService.LiveView.Messages
         public LvSaveSessFeed(int sId, int saveId, List<TopicOut> topicOuts)
         {
             Type = "SaveSessFeed";
-            Mode = "resp"; 
+            Mode = LvFeed.MODE_RESP; 
             Status = "ok"; 
             SessionId = sId;
-            State = "live";
-            Style = "all,all,dev";
+            State = LvFeed.STATE_LIVE;
+            Style = LvFeed.STYLE_ALL_ALL_DEV;
             SaveId = saveId;
             DeviceLists = new List<DeviceList>
             {
