@@ -12,7 +12,7 @@ namespace XSightService.LiveView.Monitors.EventMonitors
     {
         private int count;
 
-        private static int deviceDropThershold { get => ConfigManagerFactory.GetInstance<LvConfigManager>("lvCfg").config.deviceDrop; }
+        private static int deviceDropThreshold { get => ConfigManagerFactory.GetInstance<LvConfigManager>("lvCfg").config.deviceDrop; }
 
         public void Start()
         {
@@ -26,7 +26,7 @@ namespace XSightService.LiveView.Monitors.EventMonitors
             // The alert fires on the drop after the count reaches the threshold: with a threshold
             // of 3, the fourth drop posts and resets. A threshold lowered below the count fires on
             // the next drop.
-            if(count >= deviceDropThershold)
+            if(count >= deviceDropThreshold)
             {
                 EventBus.Post(new LvEventMessage("Device Drop"));
                 count = 0;
