@@ -20,30 +20,30 @@ namespace XSightService.LiveView.Monitors
         {
             Log.D(TAG, "Collect");
             // TotalVisibleMemorySize and FreePhysicalMemory are both reported in kilobytes.
-            var searcher = new ObjectQuery("SELECT * FROM Win32_OperatingSystem");
-            using var collection = new ManagementObjectSearcher(searcher);
-            using var managementObjs = collection.Get();
+            var query = new ObjectQuery("SELECT * FROM Win32_OperatingSystem");
+            using var searcher = new ManagementObjectSearcher(query);
+            using var managementObjs = searcher.Get();
 
-            long availableMemory = 0;
+            long totalMemory = 0;
             long usedMemory = 0;
 
             foreach (ManagementObject mo in managementObjs)
             {
                 using (mo)
                 {
-                    var availablePhysicalMemoryInKB = Convert.ToInt64(mo["TotalVisibleMemorySize"]);
-                    availableMemory += availablePhysicalMemoryInKB;
-                    usedMemory += availablePhysicalMemoryInKB - Convert.ToInt64(mo["FreePhysicalMemory"]);
+                    var totalPhysicalMemoryInKB = Convert.ToInt64(mo["TotalVisibleMemorySize"]);
+                    totalMemory += totalPhysicalMemoryInKB;
+                    usedMemory += totalPhysicalMemoryInKB - Convert.ToInt64(mo["FreePhysicalMemory"]);
                 }
             }
 
             // Multiplying by 100 before dividing keeps the integer result; 8,000,000 KB total with
             // 2,000,000 free gives 75.
-            var percentInUsy = availableMemory == 0 ? 0 : (int)(usedMemory * 100L / availableMemory);
+            var percentInUse = totalMemory == 0 ? 0 : (int)(usedMemory * 100L / totalMemory);
 
             foreach (ILvSession session in sessions)
             {
-                session.Notify(TID, percentInUsy);
+                session.Notify(TID, percentInUse);
             }
         }
 
