@@ -24,12 +24,12 @@ namespace XSightService.LiveView.Monitors
                 perfCounter = new PerformanceCounter("Processor Information", "% Processor Utility", "_Total");
                 // The first NextValue of this counter type returns 0, so Start takes a priming
                 // sample and later Collect calls get a real rate.
-                frequency = (int)perfCounter.NextValue();
+                cpuUsage = (int)perfCounter.NextValue();
                
             }
             catch (System.InvalidOperationException) 
             {
-                // Once Start fails, frequency stays null and every Collect reports LvError(2).
+                // Once Start fails, cpuUsage stays null and every Collect reports LvError(2).
                 isFailedToCollect = true;
                 Log.E(TAG, "Cpu monitor registry is not updated");
             } 
@@ -40,22 +40,22 @@ namespace XSightService.LiveView.Monitors
             }
         }
 
-        private int? frequency = null;
+        private int? cpuUsage = null;
 
         public override void Collect(Dictionary<int, ILvSession>.ValueCollection sessions)
         {
             if (!isFailedToCollect)
             {
-                frequency = (int)perfCounter.NextValue();
+                cpuUsage = (int)perfCounter.NextValue();
                 // Processor Utility can exceed 100 when the CPU runs above base frequency, so the
                 // value is capped at 100.
-                frequency = frequency > 100 && frequency != null ? 100 : frequency;
+                cpuUsage = cpuUsage > 100 && cpuUsage != null ? 100 : cpuUsage;
             }
                 
             foreach (ILvSession session in sessions)
             {
-                if (frequency.HasValue)
-                    session.Notify(TID, frequency);
+                if (cpuUsage.HasValue)
+                    session.Notify(TID, cpuUsage);
                 else
                     session.Notify(TID, new LvError(LvError.ERROR_FAILED_TO_COLLECT));
             }
