@@ -49,20 +49,20 @@ namespace XSightService.LiveView.Monitors.EventMonitors
         private void CheckBatteryDrop()
         {
             int gap = 0;
-            int nextLevel = 0;
+            int prevLevel = 0;
 
             // Only readings from the last hour count toward the drop.
             batteryRaws.RemoveAll(it => it.time <= OneHourBefore());
 
             // Sums decreases only, ignoring rises: 80, 78, 79, 75 gives 2 + 4 = 6. The first
-            // reading never adds because nextLevel starts at 0.
+            // reading never adds because prevLevel starts at 0.
             foreach (BatteryRaw it in batteryRaws)
             {
-                if (nextLevel > it.level)
+                if (prevLevel > it.level)
                 {
-                    gap += nextLevel - it.level;
+                    gap += prevLevel - it.level;
                 }
-                nextLevel = it.level;
+                prevLevel = it.level;
             }
 
             if (gap >= batteryDropThreshold)
