@@ -12,7 +12,7 @@ public interface ILvSession: INotify {
     void OnResume(string state);
     void OnPreCollect();
     void CollectStdDispData();
-    void CollectCustomData(bool val);
+    void CollectCustomData(bool displayTopicOnly);
     void OnPostCollect();
     void DoDispTopicsCollect();
     

@@ -44,11 +44,11 @@ namespace XSightService.LiveView.Monitors
             {
                 using ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_POTSModem");
                 using ManagementObjectCollection modems = searcher.Get();
-                foreach (ManagementObject share in modems)
+                foreach (ManagementObject modem in modems)
                 {
                     // Any modem with Status "OK" counts as present. A WMI failure is treated as no
                     // SIM.
-                    if (share["Status"].ToString() == "OK")
+                    if (modem["Status"].ToString() == "OK")
                         return true;
                 }
             }

@@ -32,8 +32,8 @@ namespace XSightService.LiveView.Utils
         {
             using Process p = GetSignalStrengthProcess(network);
             string output = ProcessRunner.Run(p);
-            System.Text.RegularExpressions.GroupCollection arr = SignalRegex().Match(output ?? "").Groups;
-            System.Text.RegularExpressions.Group group = arr[1];
+            System.Text.RegularExpressions.GroupCollection groups = SignalRegex().Match(output ?? "").Groups;
+            System.Text.RegularExpressions.Group group = groups[1];
             // Group 1 is empty when nothing matches, so a missing interface or empty output gives
             // 0 rather than an error.
             if (!string.IsNullOrWhiteSpace(group.Value))
