@@ -19,7 +19,7 @@ namespace XSightService.LiveView.Utils
 
         public Coordinate? lastLocation { get; set; } = null;
         private Geolocator geoLocator;
-        private bool dispose = false;
+        private bool disposed = false;
         public static LocationMonitorApi instance
         {
             get
@@ -142,7 +142,7 @@ namespace XSightService.LiveView.Utils
         {
             lock(LOCK_COLLECT)
             {
-                if (dispose)
+                if (disposed)
                     return;
 
                 if (geoLocator != null)
@@ -150,7 +150,7 @@ namespace XSightService.LiveView.Utils
                     geoLocator.StatusChanged -= OnStatusChanged;
                     geoLocator.PositionChanged -= OnLocationChanged;
                 }
-                dispose = true;
+                disposed = true;
                 lastLocation = null;
                 geoLocator = null;
                 // Clearing the static field lets the next access to instance build a fresh
