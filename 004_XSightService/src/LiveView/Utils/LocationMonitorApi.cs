@@ -37,7 +37,7 @@ namespace XSightService.LiveView.Utils
         {
             // Setup runs off the caller's thread because the access request and the first position
             // fetch block on WinRT async calls.
-            Task.Run(new Action(() => SetupGeolocator()));
+            Task.Run(() => SetupGeolocator());
         }
 
         private void SetupGeolocator()

@@ -29,7 +29,7 @@ namespace XSightService.LiveView.Monitors.EventMonitors
 
         public void Start()
         {
-            BatteryReportReceiver.instance.StartReceiver(new EventHandler<BatteryRaw>(OnBatteryStatusChange));
+            BatteryReportReceiver.instance.StartReceiver(OnBatteryStatusChange);
         }
 
         private static long OneHourBefore()
@@ -79,7 +79,7 @@ namespace XSightService.LiveView.Monitors.EventMonitors
         }
         public void Stop()
         {
-            BatteryReportReceiver.instance.StopReceiver(new EventHandler<BatteryRaw>(OnBatteryStatusChange));
+            BatteryReportReceiver.instance.StopReceiver(OnBatteryStatusChange);
         }
     }
 }

@@ -16,7 +16,7 @@ namespace XSightService.LiveView.Monitors.EventMonitors
 
         public void Start()
         {
-            DeviceDropReportReceiver.instance.StartReceiver(new EventHandler<DeviceDropRaw>(OnDeviceDrop));
+            DeviceDropReportReceiver.instance.StartReceiver(OnDeviceDrop);
             // The count restarts from zero each time the monitor starts.
             count = 0;
         }
@@ -39,7 +39,7 @@ namespace XSightService.LiveView.Monitors.EventMonitors
         
         public void Stop()
         {
-            DeviceDropReportReceiver.instance.StopReceiver(new EventHandler<DeviceDropRaw>(OnDeviceDrop));
+            DeviceDropReportReceiver.instance.StopReceiver(OnDeviceDrop);
         }
     }
 }
