@@ -66,7 +66,7 @@ public class LiveViewTests : IDisposable
     private static string Start(int sessionId, params string[] topics) =>
         $$"""{"typ":"Start","sId":{{sessionId}},"state":"live","vId":9,"vName":"Lab","tlst":[{{string.Join(",", topics)}}]}""";
 
-    private void Run(string json) => LvMessageHandler.SerializePayload(json).Process(feeds);
+    private void Run(string json) => LvMessageHandler.DeserializePayload(json).Process(feeds);
 
     private static JArray? Values(JObject feed, int topicId) =>
         (JArray?)feed["devLst"]![0]!["tLst"]!.FirstOrDefault(t => (int)t["tId"]! == topicId)?["vlist"];
@@ -195,8 +195,8 @@ public class LiveViewTests : IDisposable
     [Fact]
     public void MalformedCommandTakesTheParseOrTypeErrorPath()
     {
-        Assert.Throws<LvJsonParseError>(() => LvMessageHandler.SerializePayload("hello world"));
-        Assert.Throws<LvMessageTypeError>(() => LvMessageHandler.SerializePayload("""{"typ":"Nope"}"""));
+        Assert.Throws<LvJsonParseError>(() => LvMessageHandler.DeserializePayload("hello world"));
+        Assert.Throws<LvMessageTypeError>(() => LvMessageHandler.DeserializePayload("""{"typ":"Nope"}"""));
         new DeviceMuxMsg { messageType = DeviceMuxMsg.LV_MSG_TYPE, payload = "hello world" }.Process();
     }
 

@@ -53,7 +53,7 @@ namespace XSightService.LiveView.Handler
         /// The payload is parsed twice: first for the typ tag, then into the concrete message class
         /// it selects.
         /// </summary>
-        public static LvMessage SerializePayload(string payload)
+        public static LvMessage DeserializePayload(string payload)
         {
             Log.D(TAG, "SerializePayload");
             DecodeMessage(payload, out var message, out var msgResult);

@@ -59,7 +59,7 @@ public class DeviceMuxMsg : BaseXSightMsg
                     EventBus.Post(configSyncMsg);
                     break;
                 case LV_MSG_TYPE:
-                    EventBus.Post(LvMessageHandler.SerializePayload(payload));
+                    EventBus.Post(LvMessageHandler.DeserializePayload(payload));
                     break;
                 default:
                     Log.W(TAG, $"unknown message type {messageType}");
