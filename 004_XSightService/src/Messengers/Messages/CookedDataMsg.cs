@@ -78,9 +78,9 @@ public class CookedDataMsg : BaseXSightMsg
         writer.Write(batteryId);
         if (flags != 0)
         {
-            DeviceDatSerialize(writer);
-            SmartDataSerialze(writer);
-            AppDataSerializer(writer);
+            DeviceDataSerialize(writer);
+            SmartDataSerialize(writer);
+            AppDataSerialize(writer);
             AppEventDataSerialize(writer);
             LocationDataSerialize(writer);
         }
@@ -143,7 +143,7 @@ public class CookedDataMsg : BaseXSightMsg
         }
     }
 
-    private void AppDataSerializer(DratavoStreamWriter writer)
+    private void AppDataSerialize(DratavoStreamWriter writer)
     {
         writer.Write(appDataList.Count);
 
@@ -178,7 +178,7 @@ public class CookedDataMsg : BaseXSightMsg
         }
     }
 
-    private void SmartDataSerialze(DratavoStreamWriter writer)
+    private void SmartDataSerialize(DratavoStreamWriter writer)
     {
         writer.Write((smartDataList.Count));
         foreach (SmartBatteryData dat in smartDataList)
@@ -196,7 +196,7 @@ public class CookedDataMsg : BaseXSightMsg
         }
     }
 
-    private void DeviceDatSerialize(DratavoStreamWriter writer)
+    private void DeviceDataSerialize(DratavoStreamWriter writer)
     {
         writer.Write(deviceDataList.Count);
 
