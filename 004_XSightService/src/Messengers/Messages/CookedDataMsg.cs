@@ -94,29 +94,29 @@ public class CookedDataMsg : BaseXSightMsg
     private void LocationDataSerialize(DratavoStreamWriter writer)
     {
         writer.Write(locDataList.Count);
-        foreach (LocationSignalData l in locDataList)
+        foreach (LocationSignalData locData in locDataList)
         {
-            writer.Write(l.collectedDate);
-            writer.Write(l.latitude);
-            writer.Write(l.longitude);
+            writer.Write(locData.collectedDate);
+            writer.Write(locData.latitude);
+            writer.Write(locData.longitude);
             // This depends on the message-level carrier, so every entry gets the same choice. A
             // null or empty carrier omits the cell fields.
             bool cellRaw = !string.IsNullOrEmpty(carrier);
             writer.Write(cellRaw);
             if (cellRaw)
             {
-                writer.Write((byte)NetworkSpeed.GetNumVal(l.networkGen));
-                writer.Write((byte)l.signalStrength);
-                writer.Write(l.isRoaming); 
+                writer.Write((byte)NetworkSpeed.GetNumVal(locData.networkGen));
+                writer.Write((byte)locData.signalStrength);
+                writer.Write(locData.isRoaming); 
             }
             // A negative strength means no Wi-Fi reading and omits the Wi-Fi fields.
-            bool wifiRaw = l.wifiSignalStrength >= 0;
+            bool wifiRaw = locData.wifiSignalStrength >= 0;
             writer.Write(wifiRaw);
             if (wifiRaw)
             {
-                writer.WriteDratavoString(l.ssid);
-                writer.Write(Util.ParseBssid(l.bssid));
-                writer.Write((byte)l.wifiSignalStrength);
+                writer.WriteDratavoString(locData.ssid);
+                writer.Write(Util.ParseBssid(locData.bssid));
+                writer.Write((byte)locData.wifiSignalStrength);
             }
         }
     }
@@ -181,17 +181,17 @@ public class CookedDataMsg : BaseXSightMsg
     private void SmartDataSerialize(DratavoStreamWriter writer)
     {
         writer.Write((smartDataList.Count));
-        foreach (SmartBatteryData dat in smartDataList)
+        foreach (SmartBatteryData smartData in smartDataList)
         {
-            writer.Write(dat.timePeriod.startTime);
-            writer.Write(dat.mfgBatteryId);
-            writer.Write((short)dat.dischargeLevel);
-            writer.Write((short)Util.GetSecondsFromMillis(dat.dischargeTime));
-            writer.Write((short)dat.chargeGain);
-            writer.Write((short)dat.currentCapacity);
-            writer.Write(dat.cycleCount);
-            writer.Write((byte)dat.chargeLevel);
-            writer.Write((byte)dat.removeCount);
+            writer.Write(smartData.timePeriod.startTime);
+            writer.Write(smartData.mfgBatteryId);
+            writer.Write((short)smartData.dischargeLevel);
+            writer.Write((short)Util.GetSecondsFromMillis(smartData.dischargeTime));
+            writer.Write((short)smartData.chargeGain);
+            writer.Write((short)smartData.currentCapacity);
+            writer.Write(smartData.cycleCount);
+            writer.Write((byte)smartData.chargeLevel);
+            writer.Write((byte)smartData.removeCount);
 
         }
     }
