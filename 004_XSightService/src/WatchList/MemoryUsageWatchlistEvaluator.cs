@@ -45,18 +45,18 @@ internal class MemoryUsageWatchlistEvaluator : BaseWatchlistEvaluator
 
         // Percentage used, truncated by integer division: 2 free of 8 total gives 100 - 25 = 75. A
         // total of 0 throws DivideByZeroException.
-        long freeRamRatio = 100 - (100 * ramUsageRaw.free / ramUsageRaw.total);
+        long usedRamPercent = 100 - (100 * ramUsageRaw.free / ramUsageRaw.total);
 
         // A value equal to the threshold is not a breach.
-        if (freeRamRatio <= violationThreshold)
+        if (usedRamPercent <= violationThreshold)
         {
-            Log.W(TAG, $"{NAME} is not violated. Value is : {freeRamRatio}");
+            Log.W(TAG, $"{NAME} is not violated. Value is : {usedRamPercent}");
             return;
         }
 
-        Log.W(TAG, $"{NAME} is violated! Value is : {freeRamRatio}");
+        Log.W(TAG, $"{NAME} is violated! Value is : {usedRamPercent}");
         // memoryUsage receives the used percentage computed above.
         watchlistNoticeMsg.flags += 0x2;
-        watchlistNoticeMsg.memoryUsage = (int)freeRamRatio;
+        watchlistNoticeMsg.memoryUsage = (int)usedRamPercent;
     }
 }

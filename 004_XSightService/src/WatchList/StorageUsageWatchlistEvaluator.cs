@@ -49,17 +49,17 @@ internal class StorageUsageWatchlistEvaluator : BaseWatchlistEvaluator
 
         // Percentage of internal storage used, truncated: 120 free of 500 total gives 100 - 24 =
         // 76. An internalTotal of 0 throws DivideByZeroException.
-        long freeStorageRatio = 100 - (100 * storageUsageRaw.internalFree / storageUsageRaw.internalTotal);
+        long usedStoragePercent = 100 - (100 * storageUsageRaw.internalFree / storageUsageRaw.internalTotal);
 
         // A value equal to the threshold is not a breach.
-        if (freeStorageRatio <= violationThreshold)
+        if (usedStoragePercent <= violationThreshold)
         {
-            Log.W(TAG, $"{NAME} is not violated. Value is: {freeStorageRatio}");
+            Log.W(TAG, $"{NAME} is not violated. Value is: {usedStoragePercent}");
             return;
         }
 
-        Log.W(TAG, "storage_usage is violated! Value is : " + freeStorageRatio);
+        Log.W(TAG, "storage_usage is violated! Value is : " + usedStoragePercent);
         watchlistNoticeMsg.flags += 0x4;
-        watchlistNoticeMsg.storageUsage = (int)freeStorageRatio;
+        watchlistNoticeMsg.storageUsage = (int)usedStoragePercent;
     }
 }
