@@ -19,7 +19,7 @@ namespace XSightService.Scheduler
         {
             // A period of -1 (Timeout.Infinite) disables repetition, so the task runs once after
             // delay milliseconds. A delay of 0 runs it at once.
-            timer = new Timer(ExecuteTask, null, delay, -1);
+            timer = new Timer(ExecuteTask, null, delay, Timeout.Infinite);
         }
 
         protected override void Dispose(bool disposing)
