@@ -23,8 +23,8 @@ public static class Program
         try
         {
             Log.D("Program", "starting up the xsight service");
-            IHost hostBuilder = CreateHostBuilder(args).Build();
-            hostBuilder.Run();
+            IHost host = CreateHostBuilder(args).Build();
+            host.Run();
         }
         catch (Exception e)
         {
