@@ -347,7 +347,7 @@ public abstract class BaseController : IReceiver
         }
     }
 
-    public void OnCommConnected(bool isAuthenticted)
+    public void OnCommConnected(bool isAuthenticated)
     {
         // A cook counts as late only within 15 minutes after its expected time. For example, last
         // run at 0, a 60 min period and a 10 min latest offset give a window from 70 to 85 min.
@@ -356,7 +356,7 @@ public abstract class BaseController : IReceiver
         var isCookerBeingLate =
             Util.GetCurrentTimeMillis > cookerNextRun &&
             !(Util.GetCurrentTimeMillis > cookerNextRun + 15.GetMillisFromMin());
-        if (isOiRunning & isAuthenticted & isCookerBeingLate)
+        if (isOiRunning & isAuthenticated & isCookerBeingLate)
         {
             ManualCook();
             CheckWatchlist(Util.GetPassedWholeTime(collectorPeriod));

@@ -11,7 +11,7 @@ public interface IReceiver {
     void OnXSightConfigReceive(ConfigSyncMsg msg);
     void OnCollectionReceive(CollectionMsg msg);
     void OnCookedMsgResponseStatus(int status);
-    void OnCommConnected(bool isAuthenticted);
+    void OnCommConnected(bool isAuthenticated);
     void OnCommDisconnected();
     void OnLvMessageReceiver(LvMessage lvMessage);
 }
