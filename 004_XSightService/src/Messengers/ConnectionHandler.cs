@@ -86,17 +86,17 @@ namespace XSightService.Messengers
         
             foreach(var agentServer in servers)
             {
-                string host = agentServer.host + ":" + agentServer.port;
-                Log.D(TAG, "Attempt connecting to: " + host);
+                string hostPort = agentServer.host + ":" + agentServer.port;
+                Log.D(TAG, "Attempt connecting to: " + hostPort);
                 if (TryConnect(commClient, agentServer))
                 {
-                    Log.D(TAG, "Connected to server: " + host);
-                    DbUtil.SetConnectedXasServer(host);
+                    Log.D(TAG, "Connected to server: " + hostPort);
+                    DbUtil.SetConnectedXasServer(hostPort);
                     break;
                 }
                 else
                 {
-                    Log.D(TAG, "unable to connect to :" + host);
+                    Log.D(TAG, "unable to connect to :" + hostPort);
                     // A reconnect is scheduled only after the last server also fails. Each server
                     // object is distinct, so this reference check matches only the last entry.
                     if (agentServer == servers.Last())
