@@ -116,8 +116,7 @@ namespace XSightService.Messengers
                 agentServers.Add(server);
             }
             // OrderBy is stable, so servers with equal priority keep the map's enumeration order.
-            var sortedAgentServers = agentServers.OrderBy(s => s.priority).ToList();
-            return sortedAgentServers;
+            return agentServers.OrderBy(s => s.priority).ToList();
         }
 
         static bool TryConnect(CommClient commClient, AgentServer agentServer)
