@@ -104,12 +104,12 @@ public static class CommUtils
     private static string? GetLastDeviceInfoString()
     {
         using XSightDbContext db = new();
-        string? obj = db.GlobalSettingsRaws.Get(LAST_DEVICE_INFO);
+        string? lastDeviceInfo = db.GlobalSettingsRaws.Get(LAST_DEVICE_INFO);
 
         // An empty stored value counts as absent, which makes hasDevInfo true.
-        if (!string.IsNullOrEmpty(obj))
+        if (!string.IsNullOrEmpty(lastDeviceInfo))
         {
-            return obj;
+            return lastDeviceInfo;
         }
 
         return null;
