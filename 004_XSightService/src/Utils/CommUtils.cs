@@ -33,9 +33,8 @@ public static class CommUtils
             DeviceConnectMsgJson deviceConnectMsgJson = GetDeviceConnectMsgJson(xsToken);
             string jsonString = JsonConvert.SerializeObject(deviceConnectMsgJson);
 
-            DeviceConnectMsg deviceConnectMsg = new()
+            return new DeviceConnectMsg
             { jsonString = jsonString, deviceId = mcConfig.GetValueOrDefault("Device.DeviceID", "") };
-            return deviceConnectMsg;
         }
 
         return new DeviceConnectMsg();
@@ -50,7 +49,7 @@ public static class CommUtils
         bool hasDeviceInfo = lastDeviceInfo == null || deviceInfo.ToString() != lastDeviceInfo;
 
         // offset is the local UTC offset in minutes, e.g. UTC+05:30 gives 330.
-        DeviceConnectMsgJson deviceConnectMsgJson = new()
+        return new DeviceConnectMsgJson
         {
             build = Util.GetXSightVersionCode(),
             token = xsToken,
@@ -60,7 +59,6 @@ public static class CommUtils
             osId = 2,
             timeStart = Util.GetCurrentTimeMillis
         };
-        return deviceConnectMsgJson;
     }
 
     public static DeviceInfoMsg GetDeviceInfoMsg()
