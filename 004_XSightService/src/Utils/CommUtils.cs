@@ -56,7 +56,7 @@ public static class CommUtils
             deviceInfo = deviceInfo,
             hasDevInfo = hasDeviceInfo,
             offset = (int)DateTimeOffset.Now.Offset.TotalMinutes,
-            osId = 2,
+            osId = DeviceConnectMsgJson.OSID_WINDOWS,
             timeStart = Util.GetCurrentTimeMillis
         };
     }
