@@ -113,13 +113,13 @@ public static class CommUtils
         return null;
     }
 
-    public static void SetLastDeviceInfo(DeviceInfo deviceInfoMsg)
+    public static void SetLastDeviceInfo(DeviceInfo deviceInfo)
     {
         using XSightDbContext db = new();
         // Must store the same ToString form that GetDeviceConnectMsgJson compares against.
-        db.GlobalSettingsRaws.Put(LAST_DEVICE_INFO, deviceInfoMsg.ToString());
+        db.GlobalSettingsRaws.Put(LAST_DEVICE_INFO, deviceInfo.ToString());
         // The carrier the server knows, which a successful cook compares with the current one.
-        db.GlobalSettingsRaws.Put(GlobalSettingsKeys.LAST_CARRIER, deviceInfoMsg.carrier);
+        db.GlobalSettingsRaws.Put(GlobalSettingsKeys.LAST_CARRIER, deviceInfo.carrier);
     }
 
     /// <summary>
