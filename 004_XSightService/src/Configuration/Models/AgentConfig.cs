@@ -27,7 +27,7 @@ public class AgentConfig
     /// </summary>
     public AgentConfig(List<ConfigValues> configValues)
     {
-        profileName = ConfigUtil.FindConfig("profileName", configValues) ?? "";
+        profileName = ConfigUtil.FindConfig(CONFIG_PROFILE_NAME, configValues) ?? "";
         collectorsPeriod = ConfigUtil.FindConfig<int>(CONFIG_COLLECTOR_PERIOD, configValues) ?? DEFAULT_COLLECTOR_PERIOD;
         locationThreshold = ConfigUtil.FindConfig<int>(CONFIG_LOCATION_THRESHOLD, configValues) ?? DEFAULT_LOCATION_THRESHOLD;
         maxLocationReadingsPerHour = ConfigUtil.FindConfig<int>(CONFIG_MAX_LOCATION, configValues) ?? DEFAULT_MAX_LOCATION_READING;
