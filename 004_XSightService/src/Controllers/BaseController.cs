@@ -150,7 +150,7 @@ public abstract class BaseController : IReceiver
     /// </summary>
     private void OnSuccessfulCook()
     {
-        DbUtil.SetCookStatus("Successful");
+        DbUtil.SetCookStatus(CookStatusStrings.SUCCESS);
         DbUtil.SetFirstCook(false);
         DbUtil.SetLastUploadTime();
         DbUtil.SetCookerLastRun(lastTriedCookEndTime);

@@ -126,13 +126,13 @@ public class CollectorController
         DbUtil.SetCollectorLastRun(endTime);
         var cookingStatus = DbUtil.GetCookStatus();
         // A status that waits on a time is replaced once collection has reached that time.
-        if (cookingStatus.Contains("No data available to Cook. Please wait until "))
+        if (cookingStatus.Contains(CookStatusStrings.DATA_UNAVAILABLE_TO_COOK))
         {
             var timeStr = cookingStatus.Substring("No data available to Cook. Please wait until : ".Length);
             var cookAvailableTime = Util.GetMillisFromFormattedDate(timeStr);
             if (cookAvailableTime <= endTime)
             {
-                DbUtil.SetCookStatus("Can cook");
+                DbUtil.SetCookStatus(CookStatusStrings.CAN_COOK);
             }
         }
         EventBus.Post(new CollectionMsg(endTime));
