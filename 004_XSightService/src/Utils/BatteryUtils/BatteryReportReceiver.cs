@@ -84,7 +84,7 @@ namespace XSightService.Utils.BatteryUtils
         {
             // Example: 30000 of 60000 mWh gives 50. A missing remaining capacity counts as 0. A
             // missing full capacity divides by -1, which gives 0 or a negative percentage.
-            int chargePercentage = (int)Math.Round((batteryReport.RemainingCapacityInMilliwattHours ?? 0) * 100d / (double)(batteryReport.FullChargeCapacityInMilliwattHours ?? -1));
+            int chargePercentage = (int)Math.Round((batteryReport.RemainingCapacityInMilliwattHours ?? 0) * 100d / (batteryReport.FullChargeCapacityInMilliwattHours ?? -1));
             // On-demand collection is stamped with the end of the requested period.
             return new BatteryRaw(timePeriod?.endTime ?? DateTimeOffset.Now.ToUnixTimeMilliseconds(),
                 chargePercentage,
