@@ -394,7 +394,7 @@ public abstract class BaseController : IReceiver
                 Name = sessionDetail.GetViewName(),
                 Id = sessionDetail.GetViewId(),
                 Status = sessionDetail.GetViewStatus().ToTitleCase(),
-                StartTime = Util.GetFormattedDate(sessionDetail.GetStartTime()).ToShortTimeString(),
+                StartTime = Util.GetLocalDateTime(sessionDetail.GetStartTime()).ToShortTimeString(),
                 StdTopics = sessionDetail.GetStandardTopicIds().Count - 1,
                 CustomTopics = sessionDetail.GetCustomTopicIds().Count
             });

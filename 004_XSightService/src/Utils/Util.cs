@@ -51,7 +51,7 @@ public static class Util
         return GetNextWholeTime(periodMillis) - GetCurrentTimeMillis;
     }
 
-    public static DateTime GetFormattedDate(long millis)
+    public static DateTime GetLocalDateTime(long millis)
     {
         return DateTimeOffset.FromUnixTimeMilliseconds(millis).LocalDateTime;
     }
@@ -61,7 +61,7 @@ public static class Util
     /// </summary>
     public static string GetFormattedDateString(long millis)
     {
-        return millis > 0 ? GetFormattedDate(millis).ToString(DATE_FORMAT, CultureInfo.InvariantCulture) : "";
+        return millis > 0 ? GetLocalDateTime(millis).ToString(DATE_FORMAT, CultureInfo.InvariantCulture) : "";
     }
 
     /// <summary>
