@@ -56,25 +56,25 @@ public class SmartBatteryInitHandler
 
     private void AuthenticateSockets(Dictionary<string, Socket> batterySockets)
     {
-        foreach (var socketData in batterySockets.Values)
+        foreach (var socket in batterySockets.Values)
         {
             // Each socket gets its own IBatteryInfo because the instance is kept in that socket's
             // SocketData.
-            IBatteryInfo condigSocket = new SmartBatteryInfo();
-            var isConnected = condigSocket.Connect(socketData.ProgId);
+            IBatteryInfo batteryInfo = new SmartBatteryInfo();
+            var isConnected = batteryInfo.Connect(socket.ProgId);
             if (!isConnected)
             {
-                Log.D(TAG, "Socket failed to connect : ProgId - " + socketData.ProgId);
+                Log.D(TAG, "Socket failed to connect : ProgId - " + socket.ProgId);
                 continue;
             }
 
-            Log.D(TAG, "Socket connected : ProgId - " + socketData.ProgId);
+            Log.D(TAG, "Socket connected : ProgId - " + socket.ProgId);
             // Order matters: the battery id is requested and stored first. The socket must be in
             // connectedSockets before SendSmartInfoMsg looks it up by ProgId. Only slot 0's id is
             // stored.
-            SetBatteryId(condigSocket);
-            AddConnectedSocket(GetSocketData(socketData, condigSocket));
-            SendSmartInfoMsg(socketData.ProgId);
+            SetBatteryId(batteryInfo);
+            AddConnectedSocket(GetSocketData(socket, batteryInfo));
+            SendSmartInfoMsg(socket.ProgId);
         }
     }
 
