@@ -31,7 +31,7 @@ public static class SmartBatteryUiUtils
         xtSocketMsg.batteryDetails.Clear();
         for (var i = 0; i < socket?.socket?.GetBatteryCount(); i++)
         {
-            var xtSocket = new BatteryMsg
+            var batteryMsg = new BatteryMsg
             {
                 id = socket?.socket?.GetBatteryId(i) ?? "NO DATA",
                 ratedCapacity = socket?.socket?.GetRatedCapacity(i) ?? -1,
@@ -46,7 +46,7 @@ public static class SmartBatteryUiUtils
                 deviceManufacturer = GetManufacturer(socket) ?? "NO DATA",
                 level = socket?.socket?.GetLevel(i) ?? -1
             };
-            xtSocketMsg.batteryDetails.Add(xtSocket);
+            xtSocketMsg.batteryDetails.Add(batteryMsg);
         }
     }
 
