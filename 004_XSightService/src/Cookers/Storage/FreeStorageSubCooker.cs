@@ -18,8 +18,8 @@ namespace XSightService.Cookers.Storage {
         /// </summary>
         public long GetAggregate() {
             using var db = new XSightDbContext();
-            var storaqeUsageRaw = db.StorageUsageRaws.GetRawBeforeOrAt(timePeriod.endTime);
-            return storaqeUsageRaw?.internalFree ?? 0;
+            var storageUsageRaw = db.StorageUsageRaws.GetRawBeforeOrAt(timePeriod.endTime);
+            return storageUsageRaw?.internalFree ?? 0;
         }
     }
 }
