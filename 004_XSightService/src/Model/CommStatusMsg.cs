@@ -11,10 +11,10 @@ namespace XSightService.Model
         public bool isConnected { get; set; }
         public bool isAuthenticated { get; set; }
 
-        public CommStatusMsg(bool isConnected, bool isAuthenticted)
+        public CommStatusMsg(bool isConnected, bool isAuthenticated)
         {
             this.isConnected = isConnected;
-            this.isAuthenticated = isAuthenticted;
+            this.isAuthenticated = isAuthenticated;
         }
     }
 }
