@@ -87,7 +87,7 @@ namespace XSightService.Cookers {
                 if (installedAppMap.TryGetValue(raw.packageName, out var installedApp)) {
                     // Only a system app whose exception entry has send 0 is added to the system
                     // bucket. All other installed apps are kept per appId.
-                    if (installedApp.isSystem == 1 && AppCanSendData(raw.packageName, appExceptionMap)) {
+                    if (installedApp.isSystem == 1 && AppCannotSendData(raw.packageName, appExceptionMap)) {
                         UpdateApp(systemDic, "system", raw, timePeriod, "system");
                     } else {
                         UpdateInstalledApp(appDic, installedApp.appId, raw, timePeriod);
@@ -188,7 +188,7 @@ namespace XSightService.Cookers {
         /// Returns false for a package with no exception entry. It returns true only for an entry
         /// with send 0.
         /// </summary>
-        private static bool AppCanSendData(string packagename, IDictionary<string, int> appExceptionMap) {
+        private static bool AppCannotSendData(string packagename, IDictionary<string, int> appExceptionMap) {
             return appExceptionMap.ContainsKey(packagename) && appExceptionMap[packagename] == 0;
         }
 
