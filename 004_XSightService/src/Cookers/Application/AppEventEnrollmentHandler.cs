@@ -11,9 +11,9 @@ namespace XSightService.Cookers.Application
         /// </summary>
         public readonly Dictionary<string, long> lastAppStorageMap = new();
 
-        public IEnumerable<AppEvent> Cook(BaseAppChangeHandler appEvent)
+        public IEnumerable<AppEvent> Cook(BaseAppChangeHandler appChangeHandler)
         {
-            return appEvent.Cook(lastAppStorageMap);
+            return appChangeHandler.Cook(lastAppStorageMap);
         }
     }
 }
