@@ -194,13 +194,12 @@ namespace XSightService.Cookers {
 
         private static AppData GetAppFore(string packagename, TimePeriod timePeriod,
             BatteryAppDrain batteryAppDrain) {
-            var value = new AppData(timePeriod.startTime) {
+            return new AppData(timePeriod.startTime) {
                 packageName = packagename,
                 foregroundTime = batteryAppDrain.foregroundTime,
                 appDrain = batteryAppDrain.totalDrop,
                 visitCount = batteryAppDrain.visitCount
             };
-            return value;
         }
 
         /// <summary>
@@ -232,13 +231,12 @@ namespace XSightService.Cookers {
         }
 
         private static AppData GetAppData(string appName, AppUsageData appUsage, long time) {
-            var value = new AppData(time) {
+            return new AppData(time) {
                 packageName = appName,
                 connectionTypeId = ConvertConnectionType(appUsage),
                 upload = appUsage.upload,
                 download = appUsage.download
             };
-            return value;
         }
 
         /// <summary>

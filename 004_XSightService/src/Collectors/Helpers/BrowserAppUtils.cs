@@ -27,9 +27,7 @@ internal static class BrowserAppUtils
                 .SelectMany(CollectInstalledBrowsers);
 
         // Keeps the first record per lowercased executable path.
-        var installedBrowserRaws = browsers.DistinctBy(it => it.appId);
-        
-        return installedBrowserRaws;
+        return browsers.DistinctBy(it => it.appId);
     }
 
     private static IEnumerable<InstalledAppRaw> CollectInstalledBrowsers(RegistryKey internetKey)

@@ -84,9 +84,8 @@ namespace XSightService.Cookers.Application
         internal static int GetAppStorageThreshold()
         {
             // Falls back to 512 when the manager, its config or the value is null.
-            int threshold = ConfigManagerFactory.GetInstance<AgentConfigManager>("prof")?.config?.appStorageChange
+            return ConfigManagerFactory.GetInstance<AgentConfigManager>("prof")?.config?.appStorageChange
                 ?? APP_STORAGE_THRESHOLD_DEFAULT;
-            return threshold;
         }
 
         /// <summary>

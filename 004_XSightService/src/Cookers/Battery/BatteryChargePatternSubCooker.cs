@@ -115,8 +115,7 @@ namespace XSightService.Cookers.Battery
         private static BatteryRaw? GetRawBeforeOrAt(long time)
         {
             using XSightDbContext context = new();
-            BatteryRaw? raw = context.BatteryRaws.GetRawBeforeOrAt(time);
-            return raw;
+            return context.BatteryRaws.GetRawBeforeOrAt(time);
         }
 
         private static long GetLastOverCharge()
