@@ -33,7 +33,7 @@ namespace XSightService.Cookers.Application
         private void ProcessAppEventType(DataStore.CollectorRaws.AppsStatusChangeRaw app, Dictionary<string, long> lastAppStorageMap)
         {
             int eventType = AppUtils.GetAppEventType(app);
-            if (eventType != 0)
+            if (eventType != (int)AppStatus.NONE)
             {
                 appEvent.eventType = eventType;
                 SetAppDatas(app, lastAppStorageMap);

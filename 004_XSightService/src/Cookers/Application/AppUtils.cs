@@ -96,25 +96,25 @@ namespace XSightService.Cookers.Application
         {
             if (currentApp.oldVersion == "0" && currentApp.newVersion == "0")
             {
-                return 0;
+                return (int)AppStatus.NONE;
             }
 
             if (currentApp.newVersion == "0")
             {
-                return 4;
+                return (int)AppStatus.UNINSTALL;
             }
 
             if (currentApp.oldVersion == "0")
             {
-                return 2;
+                return (int)AppStatus.INSTALL;
             }
 
             if (currentApp.oldVersion != currentApp.newVersion)
             {
-                return 3;
+                return (int)AppStatus.UPDATE;
             }
 
-            return 0;
+            return (int)AppStatus.NONE;
         }
     }
 }

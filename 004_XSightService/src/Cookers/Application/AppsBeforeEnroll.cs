@@ -56,7 +56,7 @@ namespace XSightService.Cookers.Application
                 0,
                 "unknown", 
                 timePeriod.startTime,
-                1,
+                (int)AppStatus.ENROLL,
                 false,
                 false,
                 0);
@@ -67,7 +67,7 @@ namespace XSightService.Cookers.Application
                 0, 
                 "system", 
                 timePeriod.startTime, 
-                1, 
+                (int)AppStatus.ENROLL, 
                 true, 
                 false, 
                 0);
