@@ -373,7 +373,7 @@ public abstract class BaseController : IReceiver
         collectorController.TriggeredCollection();
     }
 
-    public void OnLvMessageReceiver(LvMessage lvMessage)
+    public void OnLvMessageReceive(LvMessage lvMessage)
     {
         Log.D(TAG, "OnLvMessageReceiver " + typeof(LvMessage));
         // Based on LV msg, create LV session.

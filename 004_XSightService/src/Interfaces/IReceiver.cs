@@ -13,5 +13,5 @@ public interface IReceiver {
     void OnCookedMsgResponseStatus(int status);
     void OnCommConnected(bool isAuthenticated);
     void OnCommDisconnected();
-    void OnLvMessageReceiver(LvMessage lvMessage);
+    void OnLvMessageReceive(LvMessage lvMessage);
 }

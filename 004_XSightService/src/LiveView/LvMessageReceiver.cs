@@ -24,7 +24,7 @@ namespace XSightService.LiveView
             if (lvMessage == null)
                 return;
 
-            iReceiver.OnLvMessageReceiver(lvMessage);
+            iReceiver.OnLvMessageReceive(lvMessage);
         }
     }
 }
