@@ -67,7 +67,7 @@ namespace XSightService.Model
 
             signalStrengthRaw.ssid = ssid;
             // Missing signal bars become 0.
-            signalStrengthRaw.wifiSignalBar = (int)wLanConnectionProfile.GetSignalBars().GetValueOrDefault();
+            signalStrengthRaw.wifiSignalBar = wLanConnectionProfile.GetSignalBars().GetValueOrDefault();
             signalStrengthRaw.bssid = wlanNetwork.Bssid;
             hasData = true;
             if (writeLogs)
@@ -80,7 +80,7 @@ namespace XSightService.Model
         private void UpdateWithWWanProfile(ConnectionProfile wWanConnectionProfile)
         {
             signalStrengthRaw.cellularCarrier = GetCellCarrierName();
-            signalStrengthRaw.cellularSignalBar = (int)wWanConnectionProfile.GetSignalBars().GetValueOrDefault();
+            signalStrengthRaw.cellularSignalBar = wWanConnectionProfile.GetSignalBars().GetValueOrDefault();
 
             var isRoaming = wWanConnectionProfile.GetConnectionCost().Roaming;
 
