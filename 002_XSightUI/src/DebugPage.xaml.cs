@@ -54,7 +54,7 @@ namespace XSightUI
         private void btn_cook_click(object sender, RoutedEventArgs e)
         {   
             // Send command message to Agent
-            PipeMessenger.instance.Send(new AgentCommand("cook-and-send"));
+            PipeMessenger.instance.Send(new AgentCommand(IpcStrings.COOK_AND_SEND_MSG));
             ToastUtil.SendNotification(Util.GetResourceString("toast_cook_title"), Util.GetResourceString("toast_cook_message"), null);
             Log.D(TAG, "Cook and Send action Initiated: Notification Send");
         }
@@ -111,7 +111,7 @@ namespace XSightUI
         private void btn_checkin_click(object sender, RoutedEventArgs e)
         {
             // Send command message to Agent
-            PipeMessenger.instance.Send(new AgentCommand("check-in"));
+            PipeMessenger.instance.Send(new AgentCommand(IpcStrings.CHECKIN_MSG));
             ToastUtil.SendNotification(Util.GetResourceString("toast_checkin_title"), Util.GetResourceString("toast_checkin_message"), null);
             Log.D(TAG, "Check In action Initiated: Notification Send");
         }

@@ -137,7 +137,7 @@ namespace XSightUI
             // whatever writes txt_connection_status.
             if (txt_connection_status.Text == Util.GetResourceString("disconnected"))
             {
-                PipeMessenger.instance.Send(new IPC.AgentCommand("connect"));
+                PipeMessenger.instance.Send(new IPC.AgentCommand(IPC.IpcStrings.CONNECT_MSG));
                 ToastUtil.SendNotification(Util.GetResourceString("toast_reconnection_title"), Util.GetResourceString("toast_reconnection_message"), null);
                 Log.D(TAG, "Reconnection request send.");
             }

@@ -49,7 +49,7 @@ namespace XSightUI.UI
             // dont send request to agent if it's the same level
             if (Util.GetLogLevel() != selectedValue)
             {
-                var command = new AgentCommand("set-log-level")
+                var command = new AgentCommand(IpcStrings.SET_LOG_LEVEL)
                 {
                     parameters = new List<string>() { selectedValue }
                 };
