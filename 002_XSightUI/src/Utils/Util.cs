@@ -71,7 +71,7 @@ namespace XSightUI.Utils
             {
                 // Passing null as the default lets a missing setting be told apart from a stored
                 // one.
-                configDBContent = dbContext.GlobalSettingsRaws.Get("XSight.Config", null);
+                configDBContent = dbContext.GlobalSettingsRaws.Get(GlobalSettingsKeys.XSIGHT_CONFIGURATION, null);
             }
 
             if (configDBContent == null)
@@ -213,7 +213,7 @@ namespace XSightUI.Utils
         {
             using var DBcontext = new XSightDbContext();
             // Falls back to "Debug" when no level is stored; the value is the enum name as text.
-            return DBcontext.GlobalSettingsRaws.Get("log_level", LogEventLevel.Debug.ToString());
+            return DBcontext.GlobalSettingsRaws.Get(GlobalSettingsKeys.LOG_LEVEL, LogEventLevel.Debug.ToString());
         }
         
     }
