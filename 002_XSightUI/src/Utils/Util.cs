@@ -30,11 +30,11 @@ namespace XSightUI.Utils
 
         public static Dictionary<string, string> GetSystemDetails()
         {
-            string registyKey = @"HARDWARE\DESCRIPTION\System\BIOS";
+            string registryKey = @"HARDWARE\DESCRIPTION\System\BIOS";
             // Opens the 64-bit view explicitly so a 32-bit process reads the same BIOS key; a
             // missing key yields null and both values fall back to empty strings.
             using RegistryKey baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
-            using RegistryKey regKey = baseKey.OpenSubKey(registyKey);
+            using RegistryKey regKey = baseKey.OpenSubKey(registryKey);
 
             // Always holds both keys, so callers can index without checking; a missing or null
             // registry value becomes "".
@@ -211,9 +211,9 @@ namespace XSightUI.Utils
 
         public static string GetLogLevel()
         {
-            using var DBcontext = new XSightDbContext();
+            using var dbContext = new XSightDbContext();
             // Falls back to "Debug" when no level is stored; the value is the enum name as text.
-            return DBcontext.GlobalSettingsRaws.Get(GlobalSettingsKeys.LOG_LEVEL, LogEventLevel.Debug.ToString());
+            return dbContext.GlobalSettingsRaws.Get(GlobalSettingsKeys.LOG_LEVEL, LogEventLevel.Debug.ToString());
         }
         
     }
