@@ -13,15 +13,15 @@ namespace XSightUI.Utils
         /// </summary>
         public object Convert(object value, Type targetType, object parameter, string language)
         {
-            // value refers to batRing
+            // value refers to XtSocketMsg.batteryDetails
 
             if (targetType == typeof(Visibility))
             {
-                var batRing = value as List<BatteryMsg>;
+                var batteries = value as List<BatteryMsg>;
 
                 // A single battery, an empty list, null or a value of another type all collapse
                 // the element.
-                if (batRing != null && batRing.Count > 1)
+                if (batteries != null && batteries.Count > 1)
                 {
                     return Visibility.Visible;
                 }
