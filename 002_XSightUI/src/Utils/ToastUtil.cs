@@ -20,14 +20,14 @@ namespace XSightUI.Utils
                     .SetToastDuration(ToastDuration.Short)
                     .AddText(title, hintMaxLines: 1)
                     .AddText(message, hintMaxLines: 1)
-                    .Show((it) =>
+                    .Show((toast) =>
                     {
                         if (onClick != null)
                         {
                             // Subscribed inside the Show callback because the ToastNotification
                             // object exists only there; with no handler, clicks are left to the
                             // app's default activation.
-                            it.Activated += onClick;
+                            toast.Activated += onClick;
                         }
                     });
             }
