@@ -19,7 +19,7 @@ namespace XSightUI
         /// <summary>
         /// Set once the startup enrollment and config checks have run, so they never repeat.
         /// </summary>
-        private bool noMcPopupShownOnce = false;
+        private bool startupChecksDone = false;
         private AppWindow appWindow;
         private FileSystemWatcher mcWatcher;
         private readonly DialogBox dialogBox;
@@ -173,14 +173,14 @@ namespace XSightUI
         }
 
         /// <summary>
-        /// Runs when RootFrame is loaded. After the first complete pass, noMcPopupShownOnce makes
+        /// Runs when RootFrame is loaded. After the first complete pass, startupChecksDone makes
         /// later loads return at once. Enrollment is checked first, so the config toast only
         /// appears for an enrolled device. The flag is set only after the awaited delay, so a load
         /// arriving during that delay runs the checks again.
         /// </summary>
         private async void PostConnectionStatusLoad(object sender, RoutedEventArgs e)
         {
-            if (noMcPopupShownOnce)
+            if (startupChecksDone)
             {
                 return;
             }
@@ -200,7 +200,7 @@ namespace XSightUI
                 ToastUtil.SendNotification(Util.GetResourceString("no_device_config_title"), Util.GetResourceString("no_device_config_message"), null);
                 Log.D(TAG, "Device configuration not synched: Notification Send");
             }
-            noMcPopupShownOnce = true;
+            startupChecksDone = true;
         }
 
         private async void ShowSplashImage()
