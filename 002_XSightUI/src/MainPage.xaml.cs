@@ -131,7 +131,7 @@ namespace XSightUI
             socket_longPress.LongPressDetected += Socket_longPress_LongPressDetected;
         }
 
-        private void stack_status_pointer_pressed(object sender, PointerRoutedEventArgs e)
+        private void grd_status_pointer_pressed(object sender, PointerRoutedEventArgs e)
         {
             // Compares displayed text to the localized resource, so this must stay in step with
             // whatever writes txt_connection_status.
