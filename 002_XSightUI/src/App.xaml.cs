@@ -29,7 +29,7 @@ namespace XSightUI
       public App()
       {
           InitializeComponent();
-          Current.UnhandledException += new Microsoft.UI.Xaml.UnhandledExceptionEventHandler(GlobalException.UnhandledExceptionHandler);
+          Current.UnhandledException += GlobalException.UnhandledExceptionHandler;
           Log.Init(Constant.PATH_LOG_UI);
           Log.D(TAG, "UI started...");
       }
