@@ -6,7 +6,7 @@ namespace XSightService.Receivers
 {
     public class CommStatusReceiver : IEventReceiver<CommStatusMsg>
     {
-        private const string TAG = "CollectionReceiver";
+        private const string TAG = nameof(CommStatusReceiver);
         private readonly IReceiver iReceiver;
 
         public CommStatusReceiver(IReceiver iReceiver)
