@@ -77,32 +77,32 @@ internal class AgentUIAppController
         Thread thread;
         switch (agentCommand.command)
         {
-            case "connect":
+            case IpcStrings.CONNECT_MSG:
                 // Connect runs on its own background thread so the pipe's message handler returns
                 // without waiting for it, and the thread does not keep the process alive.
                 thread = new Thread(controller.Connect);
                 thread.IsBackground = true;
                 thread.Start();
                 break;
-            case "check-in":
+            case IpcStrings.CHECKIN_MSG:
                 controller.CheckIn();
                 break;
-            case "cook-and-send":
+            case IpcStrings.COOK_AND_SEND_MSG:
                 controller.ManualCook();
                 break;
-            case "agent-status":
+            case IpcStrings.AGENT_STATUS_REQUEST_MSG:
                 EventBus.Post(new AgentStatusMsg());
                 break;
-            case "live-view-msg":
+            case IpcStrings.LIVE_VIEW_MSG:
                 // Replies to a request go out without checking ipcConnected, since a command can
                 // only arrive from a connected client.
                 SendLiveViewMsg();
                 break;
-            case "set-log-level" when !string.IsNullOrEmpty(agentCommand.parameters.FirstOrDefault()):
+            case IpcStrings.SET_LOG_LEVEL when !string.IsNullOrEmpty(agentCommand.parameters.FirstOrDefault()):
                 // Only the first parameter is used. The command without a level is ignored.
                 Log.SetLogLevel(agentCommand.parameters.First());
                 break;
-            case "xtsocket-msg":
+            case IpcStrings.XTSOCKET_MSG:
                 SendXtSocketMsg();
                 break;
         }
