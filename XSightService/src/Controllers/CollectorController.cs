@@ -128,7 +128,7 @@ public class CollectorController
         // A status that waits on a time is replaced once collection has reached that time.
         if (cookingStatus.Contains(CookStatusStrings.DATA_UNAVAILABLE_TO_COOK))
         {
-            var timeStr = cookingStatus.Substring("No data available to Cook. Please wait until : ".Length);
+            var timeStr = cookingStatus.Substring((CookStatusStrings.DATA_UNAVAILABLE_TO_COOK + ": ").Length);
             var cookAvailableTime = Util.GetMillisFromFormattedDate(timeStr);
             if (cookAvailableTime <= endTime)
             {
